@@ -1,0 +1,77 @@
+using System;
+using RenvoNor.Options;
+using System.Runtime.InteropServices;
+using System.IO;
+
+namespace RenvoNor.Converter
+{
+    public class CPDFConverterCsv : CPDFConverter
+    {
+        public CPDFConverterCsv(string inputFilePath, string password = "") : base(inputFilePath, password) { }
+
+        public bool Convert(string outputFolderPath, ref string outputFileName, CPDFConvertCsvOptions csvOptions, int[] pagesArray, ref ConvertError errorCode, OnProgress progress = null)
+        {
+            if (IsConverting)
+            {
+                errorCode = ConvertError.ERR_CONVERTING;
+                return false;
+            }
+
+            ConversionCore.ConvertOptions opts = new ConversionCore.ConvertOptions();
+            opts.isCsvMerge = csvOptions.IsMergeCSV;
+            opts.isOnlyAiTable = csvOptions.IsAILayoutAnalysis;
+            if (csvOptions.IsAILayoutAnalysis)
+            {
+                OCRCheck();
+            }
+
+            if (csvOptions.IsAILayoutAnalysis && IsAllowOCR)
+            {
+                ocr_language = ComDocumentAIKit.ComDocumentAIOCR.Language.English;
+                if (ocrEngine == null)
+                    ocrEngine = new ComDocumentAIKit.ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, StringResources.Strings.OcrModelFolderName()), ocr_language);
+                if (tablerecEngine == null)
+                    tablerecEngine = new ComDocumentAIKit.ComDocumentAITableRec(ocrEngine, detectionEngine);
+                opts.isAllowOcr = false;
+            }
+            else
+            {
+                opts.isAllowOcr = false;
+            }
+            enableOCR = false;
+            if (csvOptions.IsMergeCSV)
+                GetOutputFilePath(StringResources.Strings.MergedCsvExtension(), outputFolderPath, ref outputFileName);
+            else
+                GetOutputFilePath(StringResources.Strings.CsvExtension(), outputFolderPath, ref outputFileName);
+
+            convertHandler = IntPtr.Zero;
+            convertHandler = ConversionCore.NativeMethods.CreateCsvConverter(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
+
+            if (convertHandler == IntPtr.Zero || pagesCount == 0)
+                return false;
+
+            UpdatePagesArray(ref pagesArray);
+            if (pagesArray.Length == 0)
+                return false;
+
+            IntPtr pointer = IntPtr.Zero;
+            if (progress != null)
+            {
+                pointer = Marshal.GetFunctionPointerForDelegate(progress);
+            }
+            IsConverting = true;
+            ConversionCore.NativeMethods.StartCsvConvert(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
+            IsConverting = false;
+
+            convertHandler = IntPtr.Zero;
+
+            return true;
+        }
+
+        public override void Cancel()
+        {
+            if (convertHandler != IntPtr.Zero)
+                ConversionCore.NativeMethods.CancelCsvConvert(convertHandler);
+        }
+    }
+}

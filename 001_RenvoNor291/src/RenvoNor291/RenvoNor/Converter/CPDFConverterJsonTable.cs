@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using ComDocumentAIKit;
+using RenvoNor.Options;
+
+namespace RenvoNor.Converter
+{
+    public class CPDFConverterJsonTable : CPDFConverter
+    {
+        public CPDFConverterJsonTable(string inputFilePath, string password = "") : base(inputFilePath, password) { }
+
+        public bool Convert(string outputFolderPath, ref string outputFileName, CPDFConvertJsonOptions jsonOptions, int[] pagesArray, ref ConvertError errorCode, OnProgress progress = null)
+        {
+            if (IsConverting)
+            {
+                errorCode = ConvertError.ERR_CONVERTING;
+                return false;
+            }
+            ConversionCore.ConvertOptions opts = new ConversionCore.ConvertOptions();
+            opts.isOnlyAiTable = jsonOptions.IsAILayoutAnalysis;
+            if (jsonOptions.IsAllowOCR || jsonOptions.IsAILayoutAnalysis)
+            {
+                OCRCheck();
+            }
+
+            if ((jsonOptions.IsAllowOCR || jsonOptions.IsAILayoutAnalysis) && IsAllowOCR)
+            {
+                if (ocr_language != jsonOptions.OCRLanguage || ocrEngine == null)
+                {
+                    ocr_language = jsonOptions.OCRLanguage;
+                    if (ocrEngine != null)
+                        ocrEngine.Release();
+                    ocrEngine = new ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, StringResources.Strings.OcrModelFolderName()), ocr_language);
+                    if (tablerecEngine != null)
+                        tablerecEngine.Release();
+                    tablerecEngine = new ComDocumentAITableRec(ocrEngine, detectionEngine);
+                }
+                if (jsonOptions.IsAllowOCR)
+                {
+                    opts.isAllowOcr = true;
+                    enableOCR = true;
+                }
+            }
+            else
+            {
+                opts.isAllowOcr = false;
+                enableOCR = false;
+            }
+            GetOutputFilePath(StringResources.Strings.JsonExtension(), outputFolderPath, ref outputFileName);
+
+            UpdatePagesArray(ref pagesArray);
+            if (pagesArray.Length == 0)
+                return false;
+
+            convertHandler = System.IntPtr.Zero;
+            convertHandler = ConversionCore.NativeMethods.CreateJsonTableConverter(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
+
+            if (convertHandler == IntPtr.Zero)
+                return false;
+
+            IntPtr pointer = IntPtr.Zero;
+            if (progress != null)
+            {
+                pointer = Marshal.GetFunctionPointerForDelegate(progress);
+            }
+            IsConverting = true;
+            string result = StringResources.Strings.DefaultResultText();
+            ConversionCore.NativeMethods.StartJsonTableConvert(convertHandler, pagesArray, pagesArray.Length, pointer, ref result);
+            IsConverting = false;
+
+            convertHandler = IntPtr.Zero;
+            outputFileName = Path.Combine(outputFolderPath, outputFileName + StringResources.Strings.JsonExtension());
+            errorCode = ConvertError.ERR_SUS;
+            return true;
+        }
+
+        public override void Cancel()
+        {
+            if (convertHandler != IntPtr.Zero)
+                ConversionCore.NativeMethods.CancelJsonTableConvert(convertHandler);
+        }
+    }
+}

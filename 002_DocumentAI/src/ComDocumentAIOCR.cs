@@ -1,0 +1,290 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Text;
+using DocumentAIInternal;
+
+namespace ComDocumentAIKit
+{
+    /// OCR(Optical Character Recognition)
+    public class ComDocumentAIOCR : ComDocumentAI
+    {
+        /// recognition language
+        public enum Language
+        {
+            UNKNOWN, // Unknown
+            CHINESE, // Simplified Chinese
+            CHINESE_TRA, // Traditional Chinese
+            ENGLISH, // English
+            KOREAN, // Korean
+            JAPANESE, // Japanese
+            LATIN, // Latin-based language
+            DEVANAGARI, // Devanagari language
+            AUTO // Auto language recognition
+        }
+
+        /// constructor. default setting
+        internal ComDocumentAIOCR() { hModel = IntPtr.Zero; }
+
+        /// constructor of OCR class
+        /// <param name="model">OCR model path</param>
+        /// <param name="language">select language</param>
+        public ComDocumentAIOCR(string model, Language language)
+        {
+            err_ = (ComDocumentAIResult.ErrorCode)sdk_ocr_ocr_create(Encoding.UTF8.GetBytes(model), out hModel, language);
+            if (err_ != ComDocumentAIResult.ErrorCode.e_SUCCESS)
+            {
+                hModel = IntPtr.Zero;
+                Logger.Instance().Error(MessageLog.OcrCreateFailed() + err_.ToString());
+            }
+        }
+
+        /// native dll file import
+
+        // Create
+        [DllImport("DocumentAI.dll", EntryPoint = "sdk_ocr_ocr_create")]
+        private static extern int sdk_ocr_ocr_create(byte[] model_path, out IntPtr model, Language language);
+        // Inference
+        [DllImport("DocumentAI.dll", EntryPoint = "sdk_ocr_ocr_infer")]
+        private static extern int sdk_ocr_ocr_infer(ref IntPtr model, ref InternalStruct.InternalImage input, out IntPtr det_out, out IntPtr rec_out, out int out_num);
+        // Inference Det
+        [DllImport("DocumentAI.dll", EntryPoint = "sdk_ocr_det_infer")]
+        private static extern int sdk_ocr_det_infer(ref IntPtr model, ref InternalStruct.InternalImage input, out IntPtr det_out, out int out_num);
+        // Inference Rec
+        [DllImport("DocumentAI.dll", EntryPoint = "sdk_ocr_rec_infer")]
+        private static extern int sdk_ocr_rec_infer(ref IntPtr model, ref InternalStruct.InternalImage input, out InternalStruct.InternalRecResult rec_out);
+        // Release det result
+        [DllImport("DocumentAI.dll", EntryPoint = "sdk_ocr_det_release_result")]
+        private static extern int sdk_ocr_det_release_result(IntPtr det_result);
+        // Release rec result
+        [DllImport("DocumentAI.dll", EntryPoint = "sdk_ocr_rec_release_result")]
+        private static extern int sdk_ocr_rec_release_result(IntPtr rec_result);
+
+        /// OCR function define
+
+        // Release
+        /// Release all model
+        public void Release()
+        {
+            if (hModel != IntPtr.Zero)
+                sdk_release_model(ref hModel);
+            hModel = IntPtr.Zero;
+        }
+
+        /// Infer OCR model from file
+        /// <param name="image_path">source image file path</param>
+        /// <param name="err">error code. success : ComDocumentAIResult.ErrorCode.e_SUCCESS, fail : another error code </param>
+        /// <returns>OCR result. success : valid vaule, fail : empty list </returns>
+        public List<ComDocumentAIResult.OCRResult> Predict(string image_path, out ComDocumentAIResult.ErrorCode err)
+        {
+            List<ComDocumentAIResult.OCRResult> ocr_results = new List<ComDocumentAIResult.OCRResult>();
+
+            if (hModel == IntPtr.Zero)
+            {
+                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
+                return ocr_results;
+            }
+
+            InternalStruct.InternalImage input = ComDocumentAI.readImage(image_path, out int tmp);
+            err = (ComDocumentAIResult.ErrorCode)tmp;
+
+            if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
+            {
+                // Inference
+                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_ocr_infer(ref hModel, ref input, out IntPtr p_det_results, out IntPtr p_rec_results, out int result_num);
+                ocr_results = OCRHelper.convert(p_det_results, p_rec_results, result_num);
+
+                // Release result
+                sdk_ocr_det_release_result(p_det_results);
+                sdk_ocr_rec_release_result(p_rec_results);
+            }
+            else
+                Logger.Instance().Error(MessageLog.ReadImageFailed());
+
+            ComDocumentAI.releaseImage(ref input);
+            return ocr_results;
+        }
+
+        /// Infer OCR model from byte array
+        /// <param name="data">source image byte array</param>
+        /// <param name="err">error code. success : ComDocumentAIResult.ErrorCode.e_SUCCESS, fail : another error code </param>
+        /// <returns>OCR result. success : valid vaule, fail : empty list </returns>
+        public List<ComDocumentAIResult.OCRResult> Predict(byte[] data, out ComDocumentAIResult.ErrorCode err)
+        {
+            List<ComDocumentAIResult.OCRResult> ocr_results = new List<ComDocumentAIResult.OCRResult>();
+
+            if (hModel == IntPtr.Zero)
+            {
+                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
+                return ocr_results;
+            }
+
+            InternalStruct.InternalImage input = ComDocumentAI.readImage(data, data.Length, out int tmp);
+            err = (ComDocumentAIResult.ErrorCode)tmp;
+
+            if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
+            {
+                // Inference
+                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_ocr_infer(ref hModel, ref input, out IntPtr p_det_results, out IntPtr p_rec_results, out int result_num);
+                ocr_results = OCRHelper.convert(p_det_results, p_rec_results, result_num);
+
+                // Release result
+                sdk_ocr_det_release_result(p_det_results);
+                sdk_ocr_rec_release_result(p_rec_results);
+            }
+            else
+                Logger.Instance().Error(MessageLog.ReadImageFailed());
+
+            ComDocumentAI.releaseImage(ref input);
+            return ocr_results;
+        }
+
+        /// Infer Text detecion model from file
+        /// <param name="image_path">source image file path</param>
+        /// <param name="err">error code. success : ComDocumentAIResult.ErrorCode.e_SUCCESS, fail : another error code </param>
+        /// <returns>OCR result. success : valid vaule, fail : empty list </returns>
+        public List<ComDocumentAIResult.OCRResult> DetPredict(string image_path, out ComDocumentAIResult.ErrorCode err)
+        {
+            List<ComDocumentAIResult.OCRResult> ocr_results = new List<ComDocumentAIResult.OCRResult>();
+
+            if (hModel == IntPtr.Zero)
+            {
+                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
+                return ocr_results;
+            }
+            InternalStruct.InternalImage input = ComDocumentAI.readImage(image_path, out int tmp);
+            err = (ComDocumentAIResult.ErrorCode)tmp;
+
+            if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
+            {
+                // Inference
+                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_det_infer(ref hModel, ref input, out IntPtr p_det_results, out int result_num);
+                ocr_results = OCRHelper.convert(p_det_results, IntPtr.Zero, result_num);
+
+                // Release result
+                sdk_ocr_det_release_result(p_det_results);
+            }
+            else
+                Logger.Instance().Error(MessageLog.ReadImageFailed());
+
+            ComDocumentAI.releaseImage(ref input);
+            return ocr_results;
+        }
+
+        /// Infer Text detecion model from byte array
+        /// <param name="data">source image byte array</param>
+        /// <param name="err">error code. success : ComDocumentAIResult.ErrorCode.e_SUCCESS, fail : another error code </param>
+        /// <returns>OCR result. success : valid vaule, fail : empty list </returns>
+        public List<ComDocumentAIResult.OCRResult> DetPredict(byte[] data, out ComDocumentAIResult.ErrorCode err)
+        {
+            List<ComDocumentAIResult.OCRResult> ocr_results = new List<ComDocumentAIResult.OCRResult>();
+
+            if (hModel == IntPtr.Zero)
+            {
+                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
+                return ocr_results;
+            }
+            InternalStruct.InternalImage input = ComDocumentAI.readImage(data, data.Length, out int tmp);
+            err = (ComDocumentAIResult.ErrorCode)tmp;
+
+            if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
+            {
+                // Inference
+                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_det_infer(ref hModel, ref input, out IntPtr p_det_results, out int result_num);
+                ocr_results = OCRHelper.convert(p_det_results, IntPtr.Zero, result_num);
+
+                // Release result
+                sdk_ocr_det_release_result(p_det_results);
+            }
+            else
+                Logger.Instance().Error(MessageLog.ReadImageFailed());
+
+            ComDocumentAI.releaseImage(ref input);
+            return ocr_results;
+        }
+
+        /// Infer text recognition model from file
+        /// <param name="image_path">source image file path</param>
+        /// <param name="err">error code. success : ComDocumentAIResult.ErrorCode.e_SUCCESS, fail : another error code </param>
+        /// <returns>OCR result. success : valid vaule, fail : empty list </returns>
+        public List<ComDocumentAIResult.OCRResult> RecPredict(string image_path, out ComDocumentAIResult.ErrorCode err)
+        {
+            List<ComDocumentAIResult.OCRResult> ocr_results = new List<ComDocumentAIResult.OCRResult>();
+
+            if (hModel == IntPtr.Zero)
+            {
+                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
+                return ocr_results;
+            }
+            InternalStruct.InternalImage input = ComDocumentAI.readImage(image_path, out int tmp);
+            err = (ComDocumentAIResult.ErrorCode)tmp;
+
+            if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
+            {
+                // Inference
+                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_rec_infer(ref hModel, ref input, out InternalStruct.InternalRecResult rec_result);
+                if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
+                {
+                    ComDocumentAIResult.OCRResult cur_result = new ComDocumentAIResult.OCRResult
+                    {
+                        text = ComDocumentAI.convertToString(rec_result.label),
+                        rec_scores = rec_result.rec_scores,
+                        cls_labels = rec_result.cls_labels,
+                        cls_scores = 1.0f
+                    };
+                    ocr_results.Add(cur_result);
+                }
+            }
+            else
+                Logger.Instance().Error(MessageLog.ReadImageFailed());
+
+            ComDocumentAI.releaseImage(ref input);
+            return ocr_results;
+        }
+
+        /// Infer text recognition model from byte array
+        /// <param name="data">source image byte array</param>
+        /// <param name="err">error code. success : ComDocumentAIResult.ErrorCode.e_SUCCESS, fail : another error code </param>
+        /// <returns>OCR result. success : valid vaule, fail : empty list </returns>
+        public List<ComDocumentAIResult.OCRResult> RecPredict(byte[] data, out ComDocumentAIResult.ErrorCode err)
+        {
+            List<ComDocumentAIResult.OCRResult> ocr_results = new List<ComDocumentAIResult.OCRResult>();
+
+            if (hModel == IntPtr.Zero)
+            {
+                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
+                return ocr_results;
+            }
+            InternalStruct.InternalImage input = ComDocumentAI.readImage(data, data.Length, out int tmp);
+            err = (ComDocumentAIResult.ErrorCode)tmp;
+
+            if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
+            {
+                // Inference
+                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_rec_infer(ref hModel, ref input, out InternalStruct.InternalRecResult rec_result);
+                if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
+                {
+                    ComDocumentAIResult.OCRResult cur_result = new ComDocumentAIResult.OCRResult
+                    {
+                        text = ComDocumentAI.convertToString(rec_result.label),
+                        rec_scores = rec_result.rec_scores,
+                        cls_labels = rec_result.cls_labels,
+                        cls_scores = 1.0f
+                    };
+                    ocr_results.Add(cur_result);
+                }
+            }
+            else
+                Logger.Instance().Error(MessageLog.ReadImageFailed());
+
+            ComDocumentAI.releaseImage(ref input);
+            return ocr_results;
+        }
+    }
+}
