@@ -2,6 +2,8 @@ using System;
 using System.Management;
 using System.Runtime.InteropServices;
 using RenvoNor;
+using RenvoNor.KeySign;
+using Converter = RenvoNor.Converter;
 
 namespace ConversionInternal
 {
@@ -38,7 +40,7 @@ namespace ConversionInternal
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
-            [In] ConvertParam param,
+            [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToWord_StartWork")]
@@ -58,7 +60,7 @@ namespace ConversionInternal
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
-            [In] ConvertParam param,
+            [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToPPT_StartWork")]
@@ -78,7 +80,7 @@ namespace ConversionInternal
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
-            [In] ConvertParam param,
+            [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToExcel_StartWork")]
@@ -98,7 +100,7 @@ namespace ConversionInternal
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
-            [In] ConvertParam param,
+            [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToTable_StartWork")]
@@ -118,7 +120,7 @@ namespace ConversionInternal
            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
            [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
-           [In] ConvertParam param,
+           [In] ConvertOptions param,
            [In] [Out] ref Converter.ConvertError err);
 
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToCSV_StartWork")]
@@ -138,7 +140,7 @@ namespace ConversionInternal
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
-            [In] ConvertParam param,
+            [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToRTF_StartWork")]
@@ -158,7 +160,7 @@ namespace ConversionInternal
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
-            [In] ConvertParam param,
+            [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToHTML_StartWork")]
@@ -178,7 +180,7 @@ namespace ConversionInternal
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
-            [In] ConvertParam param,
+            [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToTxt_StartWork")]
@@ -198,7 +200,7 @@ namespace ConversionInternal
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
-            [In] ConvertParam param,
+            [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToImg_StartWork")]
@@ -218,7 +220,7 @@ namespace ConversionInternal
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
-            [In] ConvertParam param,
+            [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToTableJson_StartWork")]
@@ -238,7 +240,7 @@ namespace ConversionInternal
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
-            [In] ConvertParam param,
+            [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToJsonText_StartWork")]
@@ -258,7 +260,7 @@ namespace ConversionInternal
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
             [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
-            [In] ConvertParam param,
+            [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToEditable_StartWork")]
@@ -287,11 +289,11 @@ namespace ConversionInternal
 
         private static string GetMachineId()
         {
-            string machineName = a.c.퍑();
-            ManagementObjectSearcher search = new ManagementObjectSearcher(a.c.퍏());
+            string machineName = KeySignStrings.DefaultResultText();
+            ManagementObjectSearcher search = new ManagementObjectSearcher(KeySignStrings.Value1());
             foreach (ManagementObject mo in search.Get())
             {
-                machineName = mo[a.c.펹()].ToString().Trim();
+                machineName = mo[KeySignStrings.Value2()].ToString().Trim();
                 if (!string.IsNullOrEmpty(machineName))
                 {
                     break;
@@ -299,10 +301,10 @@ namespace ConversionInternal
             }
             if (string.IsNullOrEmpty(machineName))
             {
-                search = new ManagementObjectSearcher(a.c.퍾());
+                search = new ManagementObjectSearcher(KeySignStrings.Value3());
                 foreach (ManagementObject mo in search.Get())
                 {
-                    machineName = mo[a.c.펹()].ToString().Trim();
+                    machineName = mo[KeySignStrings.Value2()].ToString().Trim();
                     if (!string.IsNullOrEmpty(machineName))
                     {
                         break;
@@ -310,10 +312,10 @@ namespace ConversionInternal
                 }
                 if (string.IsNullOrEmpty(machineName))
                 {
-                    search = new ManagementObjectSearcher(a.c.퍴());
+                    search = new ManagementObjectSearcher(KeySignStrings.Value4());
                     foreach (ManagementObject mo in search.Get())
                     {
-                        machineName = mo[a.c.퍝()].ToString().Trim();
+                        machineName = mo[KeySignStrings.Value5()].ToString().Trim();
                         if (!string.IsNullOrEmpty(machineName))
                         {
                             break;
@@ -328,14 +330,14 @@ namespace ConversionInternal
         {
             if (IntPtr.Size != 4) //64
             {
-                string x64file = System.IO.Path.Combine(dirPath, a.c.펓());
+                string x64file = System.IO.Path.Combine(dirPath, KeySignStrings.Value6());
                 if (!System.IO.File.Exists(x64file) || (LoadLibrary(x64file) == IntPtr.Zero))
                 {
                     return false;
                 }
             }
 
-            string file = System.IO.Path.Combine(dirPath, a.c.퍧());
+            string file = System.IO.Path.Combine(dirPath, KeySignStrings.Value7());
             return System.IO.File.Exists(file) && (LoadLibrary(file) != IntPtr.Zero);
         }
 
@@ -354,7 +356,7 @@ namespace ConversionInternal
                     return Converter.LicenseError.ERR_UNKNOWN;
                 }
 
-                string machineid = a.c.퍑();
+                string machineid = KeySignStrings.DefaultResultText();
                 if (IsSDKDeveloper())
                 {
                     machineid = GetMachineId();

@@ -150,6 +150,10 @@ namespace ComDocumentAIKit
             Array.Copy(array, 0, newarr, 0, len);
             return Encoding.UTF8.GetString(newarr);
         }
+
+        internal static string PtrToString(IntPtr p){
+            return Marshal.PtrToStringUTF8(p);
+        }
         
         /// <summary>
         /// Provide native method sdk_image_create for calling from .Net Frame

@@ -79,14 +79,14 @@ namespace ComDocumentAIKit
         public ComDocumentAIDetection(string model) {
             err_ = (ErrorCode)native_detection_layout_analysis_create(Encoding.UTF8.GetBytes(model), out native_handle_);
 
-            if(err_ != ErrorCode.SUCCESS){
+            if(err_ != ErrorCode.e_SUCCESS){
                 native_handle_ = IntPtr.Zero;
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_LayoutModelOpenFail + err_.ToString());
             }
 
             err_ = (ErrorCode)native_detection_seal_create(Encoding.UTF8.GetBytes(model), out native_handle_1);
 
-            if(err_ != ErrorCode.SUCCESS){
+            if(err_ != ErrorCode.e_SUCCESS){
                 native_handle_1 = IntPtr.Zero;
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_StampModelOpenFail + err_.ToString());
             }
@@ -111,13 +111,13 @@ namespace ComDocumentAIKit
             CSImage src = ComDocumentAI.CSImageCreate(image_path, out native_ret);
             err = (ErrorCode)native_ret;
 
-            if(err == ErrorCode.SUCCESS){
+            if(err == ErrorCode.e_SUCCESS){
                 IntPtr hDetResult = new IntPtr();
                 int out_size;
 
                 err = (ErrorCode)native_detection_layout_analysis_infer(ref native_handle_, ref src, out hDetResult, out out_size);
                 
-                result = ParserDetection.getDetectionResultFromPtr(hDetResult, out_size);
+                result = DocumentAINative.ResultParser.ParseDetectionResults(hDetResult, out_size);
 
                 native_detection_release_result(hDetResult);
             }else{
@@ -161,13 +161,13 @@ namespace ComDocumentAIKit
             CSImage src = ComDocumentAI.CSImageDecode(data, data.Length, out native_ret);
             err = (ErrorCode)native_ret;
 
-            if(err == ErrorCode.SUCCESS){
+            if(err == ErrorCode.e_SUCCESS){
                 IntPtr hDetResult = new IntPtr();
                 int out_size;
 
                 err = (ErrorCode)native_detection_layout_analysis_infer(ref native_handle_, ref src, out hDetResult, out out_size);
                 
-                result = ParserDetection.getDetectionResultFromPtr(hDetResult, out_size);
+                result = DocumentAINative.ResultParser.ParseDetectionResults(hDetResult, out_size);
                 
                 native_detection_release_result(hDetResult);
             }else{
@@ -198,13 +198,13 @@ namespace ComDocumentAIKit
             CSImage src = ComDocumentAI.CSImageCreate(image_path, out native_ret);
             err = (ErrorCode)native_ret;
 
-            if(err == ErrorCode.SUCCESS){
+            if(err == ErrorCode.e_SUCCESS){
                 IntPtr hDetResult = new IntPtr();
                 int out_size;
 
                 err = (ErrorCode)native_detection_seal_infer(ref native_handle_1, ref src, out hDetResult, out out_size);
                 
-                result = ParserDetection.getDetectionResultFromPtr(hDetResult, out_size);
+                result = DocumentAINative.ResultParser.ParseDetectionResults(hDetResult, out_size);
 
                 native_detection_release_result(hDetResult);
             }else{
@@ -235,13 +235,13 @@ namespace ComDocumentAIKit
             CSImage src = ComDocumentAI.CSImageDecode(data, data.Length, out native_ret);
             err = (ErrorCode)native_ret;
 
-            if(err == ErrorCode.SUCCESS){
+            if(err == ErrorCode.e_SUCCESS){
                 IntPtr hDetResult = new IntPtr();
                 int out_size;
 
                 err = (ErrorCode)native_detection_seal_infer(ref native_handle_1, ref src, out hDetResult, out out_size);
                 
-                result = ParserDetection.getDetectionResultFromPtr(hDetResult, out_size);
+                result = DocumentAINative.ResultParser.ParseDetectionResults(hDetResult, out_size);
                 
                 native_detection_release_result(hDetResult);
             }else{

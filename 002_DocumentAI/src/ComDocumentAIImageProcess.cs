@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 using DocumentAIInternal;
+using Shared;
 
 namespace ComDocumentAIKit
 {
@@ -13,41 +14,41 @@ namespace ComDocumentAIKit
         /// Internal Method for memory initailize.
         internal ComDocumentAIImageProcess()
         {
-            hModel = IntPtr.Zero;
+            native_handle_ = IntPtr.Zero;
             hDewarpModel = IntPtr.Zero;
         }
         /// Destructor
         ~ComDocumentAIImageProcess()
         {
             if (hDewarpModel != IntPtr.Zero)
-                sdk_release_model(ref hDewarpModel);
+                ComDocumentAI.Release(ref hDewarpModel);
         }
 
         /// constructor of image process(image enhancement) class
         /// <param name="model">image enhancement model path</param>
         public ComDocumentAIImageProcess(string model)
         {
-            err_ = (ComDocumentAIResult.ErrorCode)sdk_image_magic_color_create(Encoding.UTF8.GetBytes(model), out hModel);
+            err_ = (ComDocumentAIResult.ErrorCode)sdk_image_magic_color_create(Encoding.UTF8.GetBytes(model), out native_handle_);
             if (err_ != ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
-                hModel = IntPtr.Zero;
-                Logger.Instance().Error(MessageLog.MagicColorCreateFailed() + err_.ToString());
+                native_handle_ = IntPtr.Zero;
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_MagicColorCreateFail + err_.ToString());
             }
             err_ = (ComDocumentAIResult.ErrorCode)sdk_image_dewarp_create(Encoding.UTF8.GetBytes(model), out hDewarpModel);
             if (err_ != ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
                 hDewarpModel = IntPtr.Zero;
-                Logger.Instance().Error(MessageLog.DewarpCreateFailed() + err_.ToString());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_DewarpCreateFail + err_.ToString());
             }
         }
         /// Release all model
         public void Release()
         {
-            if (hModel != IntPtr.Zero)
-                sdk_release_model(ref hModel);
+            if (native_handle_ != IntPtr.Zero)
+                ComDocumentAI.Release(ref native_handle_);
             if (hDewarpModel != IntPtr.Zero)
-                sdk_release_model(ref hDewarpModel);
-            hModel = hDewarpModel = IntPtr.Zero;
+                ComDocumentAI.Release(ref hDewarpModel);
+            native_handle_ = hDewarpModel = IntPtr.Zero;
         }
 
         /// native dll file import
@@ -58,7 +59,7 @@ namespace ComDocumentAIKit
         private static extern int sdk_image_magic_color_create(byte[] model_path, out IntPtr model);
         // Inference
         [DllImport("DocumentAI.dll", EntryPoint = "sdk_image_magic_color_infer")]
-        private static extern int sdk_image_magic_color_infer(ref IntPtr model, ref InternalStruct.InternalImage input, out InternalStruct.InternalImage output);
+        private static extern int sdk_image_magic_color_infer(ref IntPtr model, ref CSImage input, out CSImage output);
 
         /// native dll file import
         /// create dewarp model
@@ -68,7 +69,7 @@ namespace ComDocumentAIKit
         private static extern int sdk_image_dewarp_create(byte[] model_path, out IntPtr model);
         // Inference
         [DllImport("DocumentAI.dll", EntryPoint = "sdk_image_dewarp_infer")]
-        private static extern int sdk_image_dewarp_infer(ref IntPtr model, ref InternalStruct.InternalImage input, out InternalStruct.InternalDewarpImage output);
+        private static extern int sdk_image_dewarp_infer(ref IntPtr model, ref CSImage input, out InternalStruct.InternalDewarpImage output);
 
         /// image enhancement function define
         /// Apply MagicColor to the image and output to file.
@@ -78,27 +79,27 @@ namespace ComDocumentAIKit
         public ComDocumentAIResult.ErrorCode MagicColor(string image_path, string output_path)
         {
             ComDocumentAIResult.ErrorCode err;
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 return ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
             }
 
-            InternalStruct.InternalImage input = ComDocumentAI.readImage(image_path, out int tmp);
+            CSImage input = ComDocumentAI.CSImageCreate(image_path, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
-                err = (ComDocumentAIResult.ErrorCode)sdk_image_magic_color_infer(ref hModel, ref input, out InternalStruct.InternalImage output);
+                err = (ComDocumentAIResult.ErrorCode)sdk_image_magic_color_infer(ref native_handle_, ref input, out CSImage output);
 
                 // Save to file
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS && output_path.Length > 0)
-                    ComDocumentAI.saveImage(ref output, output_path);
+                    ComDocumentAI.CSImageSave(ref output, output_path);
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return err;
         }
 
@@ -110,20 +111,20 @@ namespace ComDocumentAIKit
         {
             byte[] result;
 
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return Array.Empty<byte>();
             }
 
-            InternalStruct.InternalImage input = readImage(image_path, out int tmp);
+            CSImage input = CSImageCreate(image_path, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
-            InternalStruct.InternalImage output;
+            CSImage output;
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
-                err = (ComDocumentAIResult.ErrorCode)sdk_image_magic_color_infer(ref hModel, ref input, out output);
+                err = (ComDocumentAIResult.ErrorCode)sdk_image_magic_color_infer(ref native_handle_, ref input, out output);
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
                 {
                     result = new byte[output.width * output.height];
@@ -135,9 +136,9 @@ namespace ComDocumentAIKit
             else
             {
                 result = Array.Empty<byte>();
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
             }
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return result;
         }
 
@@ -148,27 +149,27 @@ namespace ComDocumentAIKit
         public ComDocumentAIResult.ErrorCode MagicColor(byte[] data, string output_path)
         {
             ComDocumentAIResult.ErrorCode err;
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 return ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
             }
 
-            InternalStruct.InternalImage input = ComDocumentAI.readImage(data, data.Length, out int tmp);
+            CSImage input = ComDocumentAI.CSImageDecode(data, data.Length, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
-                err = (ComDocumentAIResult.ErrorCode)sdk_image_magic_color_infer(ref hModel, ref input, out InternalStruct.InternalImage output);
+                err = (ComDocumentAIResult.ErrorCode)sdk_image_magic_color_infer(ref native_handle_, ref input, out CSImage output);
 
                 // Save to file
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS && output_path.Length > 0)
-                    ComDocumentAI.saveImage(ref output, output_path);
+                    ComDocumentAI.CSImageSave(ref output, output_path);
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return err;
         }
 
@@ -180,20 +181,20 @@ namespace ComDocumentAIKit
         {
             byte[] result;
 
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return Array.Empty<byte>();
             }
 
-            InternalStruct.InternalImage input = readImage(data, data.Length, out int tmp);
+            CSImage input = CSImageDecode(data, data.Length, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
-            InternalStruct.InternalImage output;
+            CSImage output;
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
-                err = (ComDocumentAIResult.ErrorCode)sdk_image_magic_color_infer(ref hModel, ref input, out output);
+                err = (ComDocumentAIResult.ErrorCode)sdk_image_magic_color_infer(ref native_handle_, ref input, out output);
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
                 {
                     result = new byte[output.width * output.height];
@@ -205,9 +206,9 @@ namespace ComDocumentAIKit
             else
             {
                 result = Array.Empty<byte>();
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
             }
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return result;
         }
 
@@ -220,11 +221,11 @@ namespace ComDocumentAIKit
             ComDocumentAIResult.ErrorCode err;
             if (hDewarpModel == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 return ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
             }
 
-            InternalStruct.InternalImage input = ComDocumentAI.readImage(image_path, out int tmp);
+            CSImage input = ComDocumentAI.CSImageCreate(image_path, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
@@ -232,12 +233,12 @@ namespace ComDocumentAIKit
 
                 // Save to file
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS && output_path.Length > 0)
-                    ComDocumentAI.saveImage(ref output.image, output_path);
+                    ComDocumentAI.CSImageSave(ref output.image, output_path);
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return err;
         }
 
@@ -251,12 +252,12 @@ namespace ComDocumentAIKit
 
             if (hDewarpModel == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return Array.Empty<byte>();
             }
 
-            InternalStruct.InternalImage input = readImage(image_path, out int tmp);
+            CSImage input = CSImageCreate(image_path, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
             InternalStruct.InternalDewarpImage output;
@@ -274,10 +275,10 @@ namespace ComDocumentAIKit
             else
             {
                 result = Array.Empty<byte>();
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
             }
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return result;
         }
 
@@ -290,11 +291,11 @@ namespace ComDocumentAIKit
             ComDocumentAIResult.ErrorCode err;
             if (hDewarpModel == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 return ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
             }
 
-            InternalStruct.InternalImage input = ComDocumentAI.readImage(data, data.Length, out int tmp);
+            CSImage input = ComDocumentAI.CSImageDecode(data, data.Length, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
@@ -303,12 +304,12 @@ namespace ComDocumentAIKit
 
                 // Save to file
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS && output_path.Length > 0)
-                    ComDocumentAI.saveImage(ref output.image, output_path);
+                    ComDocumentAI.CSImageSave(ref output.image, output_path);
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return err;
         }
 
@@ -320,14 +321,14 @@ namespace ComDocumentAIKit
         {
             if (hDewarpModel == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return Array.Empty<byte>();
             }
 
             byte[] result = Array.Empty<byte>();
 
-            InternalStruct.InternalImage input = readImage(data, data.Length, out int tmp);
+            CSImage input = CSImageDecode(data, data.Length, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
             InternalStruct.InternalDewarpImage output;
@@ -341,9 +342,9 @@ namespace ComDocumentAIKit
                 }
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return result;
         }
 
@@ -354,28 +355,28 @@ namespace ComDocumentAIKit
         public ComDocumentAIResult.ErrorCode Grayscale(string image_path, string output_path)
         {
             ComDocumentAIResult.ErrorCode err;
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 return ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
             }
 
-            InternalStruct.InternalImage input = ComDocumentAI.readImage(image_path, out int tmp);
+            CSImage input = ComDocumentAI.CSImageCreate(image_path, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
-                InternalStruct.InternalImage output = ComDocumentAI.npGrayscale(ref input, out tmp);
+                CSImage output = ComDocumentAI.CSImageGrayscale(ref input, out tmp);
                 err = (ComDocumentAIResult.ErrorCode)tmp;
 
                 // Save to file
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS && output_path.Length > 0)
-                    ComDocumentAI.saveImage(ref output, output_path);
+                    ComDocumentAI.CSImageSave(ref output, output_path);
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return err;
         }
 
@@ -385,22 +386,22 @@ namespace ComDocumentAIKit
         /// <returns> success : content of image file byte array, fail : empty array </returns>
         public byte[] Grayscale(string image_path, out ComDocumentAIResult.ErrorCode err)
         {
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return Array.Empty<byte>();
             }
 
             byte[] result = Array.Empty<byte>();
 
-            InternalStruct.InternalImage input = readImage(image_path, out int tmp);
+            CSImage input = CSImageCreate(image_path, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
-            InternalStruct.InternalImage output;
+            CSImage output;
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
-                output = npGrayscale(ref input, out tmp);
+                output = CSImageGrayscale(ref input, out tmp);
                 err = (ComDocumentAIResult.ErrorCode)tmp;
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
                 {
@@ -409,9 +410,9 @@ namespace ComDocumentAIKit
                 }
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return result;
         }
 
@@ -422,28 +423,28 @@ namespace ComDocumentAIKit
         public ComDocumentAIResult.ErrorCode Grayscale(byte[] data, string output_path)
         {
             ComDocumentAIResult.ErrorCode err;
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 return ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
             }
 
-            InternalStruct.InternalImage input = ComDocumentAI.readImage(data, data.Length, out int tmp);
+            CSImage input = ComDocumentAI.CSImageDecode(data, data.Length, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
-                InternalStruct.InternalImage output = ComDocumentAI.npGrayscale(ref input, out tmp);
+                CSImage output = ComDocumentAI.CSImageGrayscale(ref input, out tmp);
                 err = (ComDocumentAIResult.ErrorCode)tmp;
 
                 // Save to file
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS && output_path.Length > 0)
-                    ComDocumentAI.saveImage(ref output, output_path);
+                    ComDocumentAI.CSImageSave(ref output, output_path);
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return err;
         }
 
@@ -453,22 +454,22 @@ namespace ComDocumentAIKit
         /// <returns> success : content of image file byte array, fail : empty array </returns>
         public byte[] Grayscale(byte[] data, out ComDocumentAIResult.ErrorCode err)
         {
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return Array.Empty<byte>();
             }
 
             byte[] result = Array.Empty<byte>();
 
-            InternalStruct.InternalImage input = readImage(data, data.Length, out int tmp);
+            CSImage input = CSImageDecode(data, data.Length, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
-            InternalStruct.InternalImage output;
+            CSImage output;
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
-                output = npGrayscale(ref input, out tmp);
+                output = CSImageGrayscale(ref input, out tmp);
                 err = (ComDocumentAIResult.ErrorCode)tmp;
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
                 {
@@ -477,9 +478,9 @@ namespace ComDocumentAIKit
                 }
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return result;
         }
     }

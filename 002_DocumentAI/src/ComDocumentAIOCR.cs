@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 using DocumentAIInternal;
+using Shared;
 
 namespace ComDocumentAIKit
 {
@@ -24,18 +25,18 @@ namespace ComDocumentAIKit
         }
 
         /// constructor. default setting
-        internal ComDocumentAIOCR() { hModel = IntPtr.Zero; }
+        internal ComDocumentAIOCR() { native_handle_ = IntPtr.Zero; }
 
         /// constructor of OCR class
         /// <param name="model">OCR model path</param>
         /// <param name="language">select language</param>
         public ComDocumentAIOCR(string model, Language language)
         {
-            err_ = (ComDocumentAIResult.ErrorCode)sdk_ocr_ocr_create(Encoding.UTF8.GetBytes(model), out hModel, language);
+            err_ = (ComDocumentAIResult.ErrorCode)sdk_ocr_ocr_create(Encoding.UTF8.GetBytes(model), out native_handle_, language);
             if (err_ != ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
-                hModel = IntPtr.Zero;
-                Logger.Instance().Error(MessageLog.OcrCreateFailed() + err_.ToString());
+                native_handle_ = IntPtr.Zero;
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_OcrCreateFail + err_.ToString());
             }
         }
 
@@ -46,13 +47,13 @@ namespace ComDocumentAIKit
         private static extern int sdk_ocr_ocr_create(byte[] model_path, out IntPtr model, Language language);
         // Inference
         [DllImport("DocumentAI.dll", EntryPoint = "sdk_ocr_ocr_infer")]
-        private static extern int sdk_ocr_ocr_infer(ref IntPtr model, ref InternalStruct.InternalImage input, out IntPtr det_out, out IntPtr rec_out, out int out_num);
+        private static extern int sdk_ocr_ocr_infer(ref IntPtr model, ref CSImage input, out IntPtr det_out, out IntPtr rec_out, out int out_num);
         // Inference Det
         [DllImport("DocumentAI.dll", EntryPoint = "sdk_ocr_det_infer")]
-        private static extern int sdk_ocr_det_infer(ref IntPtr model, ref InternalStruct.InternalImage input, out IntPtr det_out, out int out_num);
+        private static extern int sdk_ocr_det_infer(ref IntPtr model, ref CSImage input, out IntPtr det_out, out int out_num);
         // Inference Rec
         [DllImport("DocumentAI.dll", EntryPoint = "sdk_ocr_rec_infer")]
-        private static extern int sdk_ocr_rec_infer(ref IntPtr model, ref InternalStruct.InternalImage input, out InternalStruct.InternalRecResult rec_out);
+        private static extern int sdk_ocr_rec_infer(ref IntPtr model, ref CSImage input, out InternalStruct.InternalRecResult rec_out);
         // Release det result
         [DllImport("DocumentAI.dll", EntryPoint = "sdk_ocr_det_release_result")]
         private static extern int sdk_ocr_det_release_result(IntPtr det_result);
@@ -66,9 +67,9 @@ namespace ComDocumentAIKit
         /// Release all model
         public void Release()
         {
-            if (hModel != IntPtr.Zero)
-                sdk_release_model(ref hModel);
-            hModel = IntPtr.Zero;
+            if (native_handle_ != IntPtr.Zero)
+                ComDocumentAI.Release(ref native_handle_);
+            native_handle_ = IntPtr.Zero;
         }
 
         /// Infer OCR model from file
@@ -79,30 +80,30 @@ namespace ComDocumentAIKit
         {
             List<ComDocumentAIResult.OCRResult> ocr_results = new List<ComDocumentAIResult.OCRResult>();
 
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return ocr_results;
             }
 
-            InternalStruct.InternalImage input = ComDocumentAI.readImage(image_path, out int tmp);
+            CSImage input = ComDocumentAI.CSImageCreate(image_path, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
                 // Inference
-                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_ocr_infer(ref hModel, ref input, out IntPtr p_det_results, out IntPtr p_rec_results, out int result_num);
-                ocr_results = OCRHelper.convert(p_det_results, p_rec_results, result_num);
+                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_ocr_infer(ref native_handle_, ref input, out IntPtr p_det_results, out IntPtr p_rec_results, out int result_num);
+                ocr_results = DocumentAINative.ResultParser.ParseOCRResults(p_det_results, p_rec_results, result_num);
 
                 // Release result
                 sdk_ocr_det_release_result(p_det_results);
                 sdk_ocr_rec_release_result(p_rec_results);
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return ocr_results;
         }
 
@@ -114,30 +115,30 @@ namespace ComDocumentAIKit
         {
             List<ComDocumentAIResult.OCRResult> ocr_results = new List<ComDocumentAIResult.OCRResult>();
 
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return ocr_results;
             }
 
-            InternalStruct.InternalImage input = ComDocumentAI.readImage(data, data.Length, out int tmp);
+            CSImage input = ComDocumentAI.CSImageDecode(data, data.Length, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
                 // Inference
-                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_ocr_infer(ref hModel, ref input, out IntPtr p_det_results, out IntPtr p_rec_results, out int result_num);
-                ocr_results = OCRHelper.convert(p_det_results, p_rec_results, result_num);
+                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_ocr_infer(ref native_handle_, ref input, out IntPtr p_det_results, out IntPtr p_rec_results, out int result_num);
+                ocr_results = DocumentAINative.ResultParser.ParseOCRResults(p_det_results, p_rec_results, result_num);
 
                 // Release result
                 sdk_ocr_det_release_result(p_det_results);
                 sdk_ocr_rec_release_result(p_rec_results);
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return ocr_results;
         }
 
@@ -149,28 +150,28 @@ namespace ComDocumentAIKit
         {
             List<ComDocumentAIResult.OCRResult> ocr_results = new List<ComDocumentAIResult.OCRResult>();
 
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return ocr_results;
             }
-            InternalStruct.InternalImage input = ComDocumentAI.readImage(image_path, out int tmp);
+            CSImage input = ComDocumentAI.CSImageCreate(image_path, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
                 // Inference
-                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_det_infer(ref hModel, ref input, out IntPtr p_det_results, out int result_num);
-                ocr_results = OCRHelper.convert(p_det_results, IntPtr.Zero, result_num);
+                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_det_infer(ref native_handle_, ref input, out IntPtr p_det_results, out int result_num);
+                ocr_results = DocumentAINative.ResultParser.ParseOCRResults(p_det_results, IntPtr.Zero, result_num);
 
                 // Release result
                 sdk_ocr_det_release_result(p_det_results);
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return ocr_results;
         }
 
@@ -182,28 +183,28 @@ namespace ComDocumentAIKit
         {
             List<ComDocumentAIResult.OCRResult> ocr_results = new List<ComDocumentAIResult.OCRResult>();
 
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return ocr_results;
             }
-            InternalStruct.InternalImage input = ComDocumentAI.readImage(data, data.Length, out int tmp);
+            CSImage input = ComDocumentAI.CSImageDecode(data, data.Length, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
                 // Inference
-                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_det_infer(ref hModel, ref input, out IntPtr p_det_results, out int result_num);
-                ocr_results = OCRHelper.convert(p_det_results, IntPtr.Zero, result_num);
+                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_det_infer(ref native_handle_, ref input, out IntPtr p_det_results, out int result_num);
+                ocr_results = DocumentAINative.ResultParser.ParseOCRResults(p_det_results, IntPtr.Zero, result_num);
 
                 // Release result
                 sdk_ocr_det_release_result(p_det_results);
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return ocr_results;
         }
 
@@ -215,24 +216,24 @@ namespace ComDocumentAIKit
         {
             List<ComDocumentAIResult.OCRResult> ocr_results = new List<ComDocumentAIResult.OCRResult>();
 
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return ocr_results;
             }
-            InternalStruct.InternalImage input = ComDocumentAI.readImage(image_path, out int tmp);
+            CSImage input = ComDocumentAI.CSImageCreate(image_path, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
                 // Inference
-                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_rec_infer(ref hModel, ref input, out InternalStruct.InternalRecResult rec_result);
+                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_rec_infer(ref native_handle_, ref input, out InternalStruct.InternalRecResult rec_result);
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
                 {
                     ComDocumentAIResult.OCRResult cur_result = new ComDocumentAIResult.OCRResult
                     {
-                        text = ComDocumentAI.convertToString(rec_result.label),
+                        text = ComDocumentAI.GetStringFromBytes(rec_result.label),
                         rec_scores = rec_result.rec_scores,
                         cls_labels = rec_result.cls_labels,
                         cls_scores = 1.0f
@@ -241,9 +242,9 @@ namespace ComDocumentAIKit
                 }
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return ocr_results;
         }
 
@@ -255,24 +256,24 @@ namespace ComDocumentAIKit
         {
             List<ComDocumentAIResult.OCRResult> ocr_results = new List<ComDocumentAIResult.OCRResult>();
 
-            if (hModel == IntPtr.Zero)
+            if (native_handle_ == IntPtr.Zero)
             {
-                Logger.Instance().Error(MessageLog.ModelFunctionUnsupported(), new Exception());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported, new Exception());
                 err = ComDocumentAIResult.ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return ocr_results;
             }
-            InternalStruct.InternalImage input = ComDocumentAI.readImage(data, data.Length, out int tmp);
+            CSImage input = ComDocumentAI.CSImageDecode(data, data.Length, out int tmp);
             err = (ComDocumentAIResult.ErrorCode)tmp;
 
             if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
                 // Inference
-                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_rec_infer(ref hModel, ref input, out InternalStruct.InternalRecResult rec_result);
+                err = (ComDocumentAIResult.ErrorCode)sdk_ocr_rec_infer(ref native_handle_, ref input, out InternalStruct.InternalRecResult rec_result);
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS)
                 {
                     ComDocumentAIResult.OCRResult cur_result = new ComDocumentAIResult.OCRResult
                     {
-                        text = ComDocumentAI.convertToString(rec_result.label),
+                        text = ComDocumentAI.GetStringFromBytes(rec_result.label),
                         rec_scores = rec_result.rec_scores,
                         cls_labels = rec_result.cls_labels,
                         cls_scores = 1.0f
@@ -281,9 +282,9 @@ namespace ComDocumentAIKit
                 }
             }
             else
-                Logger.Instance().Error(MessageLog.ReadImageFailed());
+                Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
 
-            ComDocumentAI.releaseImage(ref input);
+            ComDocumentAI.CSImageRelease(ref input);
             return ocr_results;
         }
     }

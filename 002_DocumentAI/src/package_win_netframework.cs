@@ -77,7 +77,7 @@ namespace ComDocumentAIKit{//ComDocumentAIKit namespace for class ComDocumentAIH
 
         private ComDocumentAIHelper(){}
         private ComDocumentAIHelper(string m){
-            if(AddLicense(m) != ComDocumentAIResult.ErrorCode.SUCCESS){
+            if(AddLicense(m) != ComDocumentAIResult.ErrorCode.e_SUCCESS){
                 AddLicensePath(m);
             }
         }
@@ -92,7 +92,7 @@ namespace ComDocumentAIKit{//ComDocumentAIKit namespace for class ComDocumentAIH
         /// </param>
         public static ComDocumentAIResult.ErrorCode AddLicense(string license){
             int ret = native_add_license(Encoding.UTF8.GetBytes(license));
-            if(ret == (int)ComDocumentAIResult.ErrorCode.SUCCESS){
+            if(ret == (int)ComDocumentAIResult.ErrorCode.e_SUCCESS){
                 Logger.getInstance().WriteLog(StringConstants.getInstance().sSla_AddLicense);
                 _bSDKSetumpComplete = true;
                 return (ComDocumentAIResult.ErrorCode)ret;
@@ -113,7 +113,7 @@ namespace ComDocumentAIKit{//ComDocumentAIKit namespace for class ComDocumentAIH
         /// </param>
         public static ComDocumentAIResult.ErrorCode AddLicensePath(string license_path){
             int ret = native_add_license_file(Encoding.UTF8.GetBytes(license_path));
-            if(ret == (int)ComDocumentAIResult.ErrorCode.SUCCESS){
+            if(ret == (int)ComDocumentAIResult.ErrorCode.e_SUCCESS){
                 Logger.getInstance().WriteLog(StringConstants.getInstance().sSla_AddLicense);
                 _bSDKSetumpComplete = true;
                 return (ComDocumentAIResult.ErrorCode)ret;
@@ -266,7 +266,7 @@ namespace ComDocumentAIKit{//ComDocumentAIKit namespace for class ComDocumentAIH
             string result = StringConstants.getInstance().sJson_Empty;
             StringBuilder buffer = new StringBuilder(4096);
             err = (ComDocumentAIResult.ErrorCode)native_model_info(Encoding.UTF8.GetBytes(model_path), buffer);
-            if(err == ComDocumentAIResult.ErrorCode.SUCCESS){
+            if(err == ComDocumentAIResult.ErrorCode.e_SUCCESS){
                 result = buffer.ToString();
             }else{
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelInfoFail);
@@ -286,7 +286,7 @@ namespace ComDocumentAIKit{//ComDocumentAIKit namespace for class ComDocumentAIH
             string result = StringConstants.getInstance().sJson_Empty;
             StringBuilder buffer = new StringBuilder(30);
             err = (ComDocumentAIResult.ErrorCode)native_version(buffer);
-            if(err == ComDocumentAIResult.ErrorCode.SUCCESS){
+            if(err == ComDocumentAIResult.ErrorCode.e_SUCCESS){
                 result = buffer.ToString();
                 result += StringConstants.getInstance().sReleaseType;
             }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using ComDocumentAIKit;
+using Shared;
 
 namespace DocumentAINative
 {
@@ -55,7 +57,7 @@ namespace DocumentAINative
             }
             foreach (ComDocumentAIKit.ComDocumentAIResult.OCRResult item2 in list)
             {
-                Logger.GetInstance().Info(item2.ToString());
+                Logger.getInstance().WriteLog(item2.ToString());
             }
             return list;
         }
@@ -88,7 +90,7 @@ namespace DocumentAINative
             }
             foreach (ComDocumentAIKit.ComDocumentAIResult.DetectionResult item in list)
             {
-                Logger.GetInstance().Info(item.ToString());
+                Logger.getInstance().WriteLog(item.ToString());
             }
             return list;
         }
@@ -210,7 +212,7 @@ namespace DocumentAINative
             }
             foreach (ComDocumentAIKit.ComDocumentAIResult.TableRecResult item2 in list)
             {
-                Logger.GetInstance().Info(item2.ToString());
+                Logger.getInstance().WriteLog(item2.ToString());
             }
             return list;
         }

@@ -40,7 +40,7 @@ namespace RenvoNor.Converter
             ConvertOptions convertOptions = new ConvertOptions();
             if (txtOptions.IsAllowOCR)
             {
-                GalleFenSetModelPath();
+                LoadOCR();
             }
             if (txtOptions.IsAllowOCR && IsAllowOCR)
             {
@@ -71,9 +71,9 @@ namespace RenvoNor.Converter
                 enableOCR = false;
             }
 
-            GalleFenGenerateFileName(KeySignStrings.TxtExtension(), outputFolderPath, ref outputFileName);
+            GetUniqueFileName(KeySignStrings.TxtExtension(), outputFolderPath, ref outputFileName);
             convertHandler = IntPtr.Zero;
-            convertHandler = GalleFenTool.GalleFenConvertTxtInit(inputFilePath, outputFolderPath, outputFileName, password, convertOptions, ref errorCode);
+            convertHandler = ConversionInternal.NativeMethods.PdfToTxtInitWork(inputFilePath, outputFolderPath, outputFileName, password, convertOptions, ref errorCode);
 
             if (convertHandler == IntPtr.Zero || pagesCount == 0)
             {
@@ -81,7 +81,7 @@ namespace RenvoNor.Converter
             }
 
             //The page to specified page of array
-            GalleFenConvertValidPagesArray(ref pagesArray);
+            NormalizePages(ref pagesArray);
             if (pagesArray.Length == 0)
             {
                 return false;
@@ -94,7 +94,7 @@ namespace RenvoNor.Converter
             }
 
             IsConverting = true;
-            GalleFenTool.GalleFenConvertPdfToTxt(convertHandler, pagesArray, pagesArray.Length, progressPt, ref outputFileName);
+            ConversionInternal.NativeMethods.PdfToTxtStartWork(convertHandler, pagesArray, pagesArray.Length, progressPt, ref outputFileName);
             IsConverting = false;
             convertHandler = IntPtr.Zero;
             return true;
@@ -107,7 +107,7 @@ namespace RenvoNor.Converter
         {
             if (convertHandler != IntPtr.Zero)
             {
-                GalleFenTool.GalleFenConvertCancel(convertHandler);
+                ConversionInternal.NativeMethods.PdfToTxtCancel(convertHandler);
             }
         }
 

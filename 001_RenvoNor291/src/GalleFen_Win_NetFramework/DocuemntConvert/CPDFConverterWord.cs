@@ -42,7 +42,7 @@ namespace RenvoNor.Converter
             convertOptions.isContainAnnot = wordOptions.IsContainAnnotations;
             convertOptions.isOnlyAiTable = wordOptions.IsAILayoutAnalysis;
 
-            if (CPDFConvertLayoutType.CPDFConvertLayoutTypeFlow == wordOptions.LayoutOpts)
+            if (LayoutOptions.RetainFlowingText == wordOptions.LayoutOpts)
             {
                 convertOptions.isFlowLayout = true;
             }
@@ -53,7 +53,7 @@ namespace RenvoNor.Converter
 
             if (wordOptions.IsAllowOCR || wordOptions.IsAILayoutAnalysis)
             {
-                GalleFenSetModelPath();
+                LoadOCR();
             }
 
             if (wordOptions.IsAllowOCR || wordOptions.IsAILayoutAnalysis)
@@ -97,9 +97,9 @@ namespace RenvoNor.Converter
             }
 
 
-            GalleFenGenerateFileName(KeySignStrings.DocxExtension(), outputFolderPath, ref outputFileName);
+            GetUniqueFileName(KeySignStrings.DocxExtension(), outputFolderPath, ref outputFileName);
             convertHandler = IntPtr.Zero;
-            convertHandler = GalleFenTool.GalleFenConvertInit(inputFilePath, outputFolderPath, outputFileName, password, convertOptions, ref errorCode);
+            convertHandler = ConversionInternal.NativeMethods.PdfToWordInitWork(inputFilePath, outputFolderPath, outputFileName, password, convertOptions, ref errorCode);
 
             if (convertHandler == IntPtr.Zero || pagesCount == 0)
             {
@@ -107,7 +107,7 @@ namespace RenvoNor.Converter
             }
 
             //The page to specified page of array
-            GalleFenConvertValidPagesArray(ref pagesArray);
+            NormalizePages(ref pagesArray);
             if (pagesArray.Length == 0)
             {
                 return false;
@@ -120,7 +120,7 @@ namespace RenvoNor.Converter
             }
 
             IsConverting = true;
-            GalleFenTool.GalleFenConvertPdfToDocx(convertHandler, pagesArray, pagesArray.Length, progressPt, ref outputFileName);
+            ConversionInternal.NativeMethods.PdfToWordStartWork(convertHandler, pagesArray, pagesArray.Length, progressPt, ref outputFileName);
             IsConverting = false;
             convertHandler = IntPtr.Zero;
             return true;
@@ -133,7 +133,7 @@ namespace RenvoNor.Converter
         {
             if (convertHandler != IntPtr.Zero)
             {
-                GalleFenTool.GalleFenConvertDocxCancel(convertHandler);
+                ConversionInternal.NativeMethods.PdfToWordCancel(convertHandler);
             }
         }
 

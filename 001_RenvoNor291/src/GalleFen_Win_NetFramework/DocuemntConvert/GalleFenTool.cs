@@ -127,3 +127,13 @@ namespace RenvoNor
     [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Auto)]
     internal delegate bool ConvertAuthority([MarshalAs(UnmanagedType.LPUTF8Str)] string err);
 }
+namespace RenvoNor
+{
+    /// <summary>
+    /// Callback method with which the converter engine hands a page image to OCR.
+    /// </summary>
+    /// <param name="imgPath"></param>
+    /// <returns></returns>
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal delegate bool NativeOcrCallback([MarshalAs(UnmanagedType.LPUTF8Str)] string imgPath);
+}

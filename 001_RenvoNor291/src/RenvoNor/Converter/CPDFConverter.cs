@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using ComDocumentAIKit;
 using ConversionInternal;
+using RenvoNor.KeySign;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -24,12 +25,12 @@ namespace RenvoNor.Converter
 
         private static bool isLoadedOCR = false;
         private static bool isLoadedLib = false;
-        internal static ComDocumentAIResult.ErrorCode ocrErr = ComDocumentAIResult.ErrorCode.Failed;
+        internal static ComDocumentAIResult.ErrorCode ocrErr = ComDocumentAIResult.ErrorCode.e_FAIL;
         internal static ComDocumentAIOCR ocrEngine = null;
         internal static ComDocumentAIDetection detectionEngine = null;
         internal static ComDocumentAITableRec tablerecEngine = null;
-        internal static string ocrModelFolderPath = a.c.퍑();
-        internal static ComDocumentAIOCR.Language ocr_language = ComDocumentAIOCR.Language.LN_ENGLISH;
+        internal static string ocrModelFolderPath = KeySignStrings.DefaultResultText();
+        internal static ComDocumentAIOCR.Language ocr_language = ComDocumentAIOCR.Language.ENGLISH;
         internal struct NativeOcrResult
         {
             public int[] position { get; private set; }
@@ -47,7 +48,7 @@ namespace RenvoNor.Converter
         {
             if (string.IsNullOrEmpty(password))
             {
-                password = a.c.퍑();
+                password = KeySignStrings.DefaultResultText();
             }
 
             pagesCount = NativeMethods.GetPagesCount(inputFilePath, password);
@@ -74,7 +75,7 @@ namespace RenvoNor.Converter
         // C#: InitLibrary Method
         public static bool InitLibrary(string libraryPath)
         {
-            isLoadedLib = NativeMethods.LoadNativeLibrary(Path.Combine(libraryPath, IntPtr.Size == 4 ? a.c.펏() : a.c.펇()));
+            isLoadedLib = NativeMethods.LoadNativeLibrary(Path.Combine(libraryPath, IntPtr.Size == 4 ? KeySignStrings.Value9() : KeySignStrings.Value8()));
             return isLoadedLib;
         }
 
@@ -103,7 +104,7 @@ namespace RenvoNor.Converter
             if (IsAllowOCR)
             {
                 ocrErr = ComDocumentAIHelper.AddLicense(Marshal.PtrToStringUni(NativeMethods.GetOcrKey(NativeMethods.GetOcrSecret())));
-                if (ocrErr != ComDocumentAIResult.ErrorCode.Success)
+                if (ocrErr != ComDocumentAIResult.ErrorCode.e_SUCCESS)
                 {
                     IsAllowOCR = false;
                 }
@@ -132,6 +133,14 @@ namespace RenvoNor.Converter
         internal void NormalizePages(ref int[] p_pages)
         {
             List<int> temp = new List<int>();
+            if (p_pages == null)
+            {
+                p_pages = new int[pagesCount];
+                for (int i = 0; i < pagesCount; i++)
+                {
+                    p_pages[i] = i + 1;
+                }
+            }
             //sort
             for (int i = 0; i < p_pages.Length - 1; i++)
             {
@@ -165,14 +174,14 @@ namespace RenvoNor.Converter
 
         internal void GetUniqueFileName(string format, string file_folder, ref string file_name)
         {
-            string new_file_name = a.c.퍑();
-            string new_path = file_folder + a.c.펛() + file_name + format;
+            string new_file_name = KeySignStrings.DefaultResultText();
+            string new_path = Path.Combine(file_folder, file_name + format);
             int n = 0;
             while (File.Exists(new_path))
             {
                 n++;
-                new_file_name = file_name + a.c.펷() + n.ToString();
-                new_path = file_folder + a.c.펛() + new_file_name + format;
+                new_file_name = file_name + KeySignStrings.Value11() + n.ToString();
+                new_path = Path.Combine(file_folder, new_file_name + format);
             }
             if (!String.IsNullOrEmpty(new_file_name))
             {
@@ -183,13 +192,13 @@ namespace RenvoNor.Converter
         internal void GetUniqueFolderName(string file_folder, ref string file_name)
         {
             string new_file_name = file_name;
-            string new_path = file_folder + a.c.펛() + file_name;
+            string new_path = Path.Combine(file_folder, file_name);
             int n = 0;
             while (Directory.Exists(new_path))
             {
                 n++;
-                new_file_name = file_name + a.c.펷() + n.ToString();
-                new_path = file_folder + a.c.펛() + new_file_name;
+                new_file_name = file_name + KeySignStrings.Value11() + n.ToString();
+                new_path = Path.Combine(file_folder, new_file_name);
             }
             file_name = new_file_name;
            
@@ -221,7 +230,7 @@ namespace RenvoNor.Converter
                 return;
             }
 
-            if (ocrErr == ComDocumentAIResult.ErrorCode.Success)
+            if (ocrErr == ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
                 detectionEngine = ComDocumentAIHelper.GetDocumentAIDetection(Path.Combine(ocrModelFolderPath, "detection"));
                 ocrCallback = new NativeOcrCallback(OnOCRRecognizeImage);
@@ -242,7 +251,7 @@ namespace RenvoNor.Converter
             if (enableOCR)
             {
                 List<ComDocumentAIResult.OCRResult> ocrResult = ocrEngine.Predict(imgPath, out err);
-                if (err != ComDocumentAIResult.ErrorCode.Success)
+                if (err != ComDocumentAIResult.ErrorCode.e_SUCCESS)
                 {
                     return false;
                 }
@@ -266,11 +275,11 @@ namespace RenvoNor.Converter
                     ocrs.Add(nativeResult);
                 }
                 string data = JsonConvert.SerializeObject(ocrs);
-                data = a.c.퍛() + data + a.c.편();
+                data = KeySignStrings.Value13() + data + KeySignStrings.Value14();
                 NativeMethods.SetOcrResult(data);
 
                 List<ComDocumentAIResult.DetectionResult> detectionResult = detectionEngine.LayoutAnalysis(imgPath, out err);
-                if (err != ComDocumentAIResult.ErrorCode.Success)
+                if (err != ComDocumentAIResult.ErrorCode.e_SUCCESS)
                 {
                     return false;
                 }
@@ -297,12 +306,12 @@ namespace RenvoNor.Converter
                     ocrs.Add(nativeResult);
                 }
                 data = JsonConvert.SerializeObject(ocrs);
-                data = a.c.펌() + data + a.c.편();
+                data = KeySignStrings.Value15() + data + KeySignStrings.Value14();
                 NativeMethods.SetOcrResult(data);
             }
 
             List<ComDocumentAIResult.TableRecResult> tablerec_result = tablerecEngine.Predict(imgPath, true, false, ComDocumentAITableRec.TableType.FramedTable, out err);
-            if (err != ComDocumentAIResult.ErrorCode.Success && (int)err != -200)
+            if (err != ComDocumentAIResult.ErrorCode.e_SUCCESS && (int)err != -200)
             {
                 return false;
             }
@@ -316,7 +325,7 @@ namespace RenvoNor.Converter
                 new_jarr.Add(cell);
             }
 
-            outcome.Add(a.c.퍗(), new_jarr);
+            outcome.Add(KeySignStrings.Value16(), new_jarr);
             NativeMethods.SetOcrResult(JsonConvert.SerializeObject(outcome));
             return true;
         }

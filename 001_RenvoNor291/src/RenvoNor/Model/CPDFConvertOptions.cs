@@ -13,12 +13,12 @@ namespace RenvoNor.Options
     {
         public bool IsAllowOCR = false;
         public bool IsAILayoutAnalysis = false;
-        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.LN_ENGLISH;
+        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.ENGLISH;
     }
 
     public class CPDFConvertPDFEditableOptions
     {
-        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.LN_ENGLISH;
+        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.ENGLISH;
     }
 
     public class CPDFConvertRTFOptions
@@ -26,7 +26,7 @@ namespace RenvoNor.Options
         public bool IsAllowOCR = false;
         public bool IsAILayoutAnalysis = false;
         public bool IsContainOCRBgImage = true;
-        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.LN_ENGLISH;
+        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.ENGLISH;
         public bool IsContainAnnotations = true;
         public bool IsContainImages = true;
     }
@@ -45,7 +45,7 @@ namespace RenvoNor.Options
         public bool IsAILayoutAnalysis = false;
 
         public bool IsContainOCRBgImage = true;
-        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.LN_ENGLISH;
+        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.ENGLISH;
 
         public bool IsContainAnnotations = true;
         public bool IsContainImages = true;
@@ -58,7 +58,7 @@ namespace RenvoNor.Options
         public WorksheetOptions WorksheetOpts = WorksheetOptions.ForEachPage;     // Worksheet option
         public ContentOptions ContentOpts = ContentOptions.AllContent;       // Content options
         public bool IsContainOCRBgImage = true;
-        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.LN_ENGLISH;
+        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.ENGLISH;
 
         public bool IsContainAnnotations = true;
         public bool IsContainImages = true;

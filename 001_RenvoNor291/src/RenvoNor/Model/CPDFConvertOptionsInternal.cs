@@ -5,7 +5,7 @@ namespace ConversionInternal
         // Multimedia and Annotation
         public bool IsContainImag = true;   // PPT, Excel
         public bool IsImgsMerge = true;     // PPT, Excel
-        public ImgPixel ImgPixel = ImgPixel.IMG_300;  // PPT, Excel
+        public RenvoNor.ImageDpi ImgPixel = RenvoNor.ImageDpi.IMG_300;  // PPT, Excel
         public bool IsContainAnnot = true;  // PPT, Excel
         public bool IsAnnotToImg = true;    // PPT, Excel
         public bool IsPathToImg = true;     // PPT, Excel

@@ -8,7 +8,7 @@ namespace RenvoNor.Options
         public bool IsAllowOCR = false;
         public bool IsAILayoutAnalysis = false;
         public bool IsContainOCRBgImage = true;
-        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.LN_ENGLISH;
+        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.ENGLISH;
 
         // Multimedia and Annotation
         public bool IsContainAnnotations = true;
@@ -19,7 +19,7 @@ namespace RenvoNor.Options
     {
         // AI Layout Analysis
         public bool IsAllowOCR = false;
-        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.LN_ENGLISH;
+        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.ENGLISH;
     }
 
     public class CPDFConvertWordOptions
@@ -28,7 +28,7 @@ namespace RenvoNor.Options
         public bool IsAllowOCR = false;
         public bool IsAILayoutAnalysis = false;
         public bool IsContainOCRBgImage = true;
-        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.LN_ENGLISH;
+        public ComDocumentAIOCR.Language OCRLanguage = ComDocumentAIOCR.Language.ENGLISH;
 
         // Multimedia and Annotation
         public bool IsContainAnnotations = true;

@@ -14,7 +14,7 @@ namespace RenvoNor.KeySign
 			return value;
 		}
 
-		public static string Value0()
+		public static string DefaultResultText()
 		{
 			return KeySignStrings.Cache[0] ?? KeySignStrings.Decode(0, 0, 0);
 		}
@@ -99,42 +99,42 @@ namespace RenvoNor.KeySign
 			return KeySignStrings.Cache[16] ?? KeySignStrings.Decode(16, 192, 6);
 		}
 
-		public static string Value17()
+		public static string HtmlExtension()
 		{
 			return KeySignStrings.Cache[17] ?? KeySignStrings.Decode(17, 198, 5);
 		}
 
-		public static string Value18()
+		public static string JsonExtension()
 		{
 			return KeySignStrings.Cache[18] ?? KeySignStrings.Decode(18, 203, 5);
 		}
 
-		public static string Value19()
+		public static string PdfExtension()
 		{
 			return KeySignStrings.Cache[19] ?? KeySignStrings.Decode(19, 208, 4);
 		}
 
-		public static string Value20()
+		public static string RtfExtension()
 		{
 			return KeySignStrings.Cache[20] ?? KeySignStrings.Decode(20, 212, 4);
 		}
 
-		public static string Value21()
+		public static string MergedCsvExtension()
 		{
 			return KeySignStrings.Cache[21] ?? KeySignStrings.Decode(21, 216, 4);
 		}
 
-		public static string Value22()
+		public static string CsvExtension()
 		{
 			return KeySignStrings.Cache[22] ?? KeySignStrings.Decode(22, 220, 4);
 		}
 
-		public static string Value23()
+		public static string ExcelExtension()
 		{
 			return KeySignStrings.Cache[23] ?? KeySignStrings.Decode(23, 224, 5);
 		}
 
-		public static string Value24()
+		public static string PptExtension()
 		{
 			return KeySignStrings.Cache[24] ?? KeySignStrings.Decode(24, 229, 5);
 		}

@@ -1,5 +1,6 @@
 using System;
 using RenvoNor.Options;
+using RenvoNor.KeySign;
 using System.Runtime.InteropServices;
 using System.IO;
 
@@ -17,19 +18,19 @@ namespace RenvoNor.Converter
                 return false;
             }
 
-            ConversionCore.ConvertOptions opts = new ConversionCore.ConvertOptions();
+            ConvertOptions opts = new ConvertOptions();
             opts.isCsvMerge = csvOptions.IsMergeCSV;
             opts.isOnlyAiTable = csvOptions.IsAILayoutAnalysis;
             if (csvOptions.IsAILayoutAnalysis)
             {
-                OCRCheck();
+                LoadOCR();
             }
 
             if (csvOptions.IsAILayoutAnalysis && IsAllowOCR)
             {
-                ocr_language = ComDocumentAIKit.ComDocumentAIOCR.Language.English;
+                ocr_language = ComDocumentAIKit.ComDocumentAIOCR.Language.ENGLISH;
                 if (ocrEngine == null)
-                    ocrEngine = new ComDocumentAIKit.ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, StringResources.Strings.OcrModelFolderName()), ocr_language);
+                    ocrEngine = new ComDocumentAIKit.ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, KeySignStrings.OcrLicenseFileName()), ocr_language);
                 if (tablerecEngine == null)
                     tablerecEngine = new ComDocumentAIKit.ComDocumentAITableRec(ocrEngine, detectionEngine);
                 opts.isAllowOcr = false;
@@ -40,17 +41,17 @@ namespace RenvoNor.Converter
             }
             enableOCR = false;
             if (csvOptions.IsMergeCSV)
-                GetOutputFilePath(StringResources.Strings.MergedCsvExtension(), outputFolderPath, ref outputFileName);
+                GetUniqueFileName(KeySignStrings.MergedCsvExtension(), outputFolderPath, ref outputFileName);
             else
-                GetOutputFilePath(StringResources.Strings.CsvExtension(), outputFolderPath, ref outputFileName);
+                GetUniqueFileName(KeySignStrings.CsvExtension(), outputFolderPath, ref outputFileName);
 
             convertHandler = IntPtr.Zero;
-            convertHandler = ConversionCore.NativeMethods.CreateCsvConverter(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
+            convertHandler = ConversionInternal.NativeMethods.PdfToCSVInitWork(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
 
             if (convertHandler == IntPtr.Zero || pagesCount == 0)
                 return false;
 
-            UpdatePagesArray(ref pagesArray);
+            NormalizePages(ref pagesArray);
             if (pagesArray.Length == 0)
                 return false;
 
@@ -60,7 +61,7 @@ namespace RenvoNor.Converter
                 pointer = Marshal.GetFunctionPointerForDelegate(progress);
             }
             IsConverting = true;
-            ConversionCore.NativeMethods.StartCsvConvert(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
+            ConversionInternal.NativeMethods.PdfToCSVStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
             IsConverting = false;
 
             convertHandler = IntPtr.Zero;
@@ -71,7 +72,7 @@ namespace RenvoNor.Converter
         public override void Cancel()
         {
             if (convertHandler != IntPtr.Zero)
-                ConversionCore.NativeMethods.CancelCsvConvert(convertHandler);
+                ConversionInternal.NativeMethods.PdfToCSVCancel(convertHandler);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using RenvoNor.Options;
+using RenvoNor.KeySign;
 using System.Runtime.InteropServices;
 using System.IO;
 
@@ -7,7 +8,7 @@ namespace RenvoNor.Converter
 {
     public class CPDFConverterExcel : CPDFConverter
     {
-        private ConversionCore.ExcelMode mode;
+        private ExcelMode mode;
         public CPDFConverterExcel(string inputFilePath, string password = "") : base(inputFilePath, password) { }
 
         public bool Convert(string outputFolderPath, ref string outputFileName, CPDFConvertExcelOptions excelOptions, int[] pagesArray, ref ConvertError errorCode, OnProgress progress = null)
@@ -18,7 +19,7 @@ namespace RenvoNor.Converter
                 return false;
             }
 
-            ConversionCore.ConvertOptions opts = new ConversionCore.ConvertOptions();
+            ConvertOptions opts = new ConvertOptions();
             opts.isContainOcrBg = excelOptions.IsContainOCRBgImage;
             opts.isContainImg = excelOptions.IsContainImages;
             opts.isContainAnnot = excelOptions.IsContainAnnotations;
@@ -26,7 +27,7 @@ namespace RenvoNor.Converter
 
             if (excelOptions.IsAllowOCR || excelOptions.IsAILayoutAnalysis)
             {
-                OCRCheck();
+                LoadOCR();
             }
 
             if ((excelOptions.IsAllowOCR || excelOptions.IsAILayoutAnalysis) && IsAllowOCR)
@@ -36,7 +37,7 @@ namespace RenvoNor.Converter
                     ocr_language = excelOptions.OCRLanguage;
                     if (ocrEngine != null)
                         ocrEngine.Release();
-                    ocrEngine = new ComDocumentAIKit.ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, StringResources.Strings.OcrModelFolderName()), ocr_language);
+                    ocrEngine = new ComDocumentAIKit.ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, KeySignStrings.OcrLicenseFileName()), ocr_language);
                     if (tablerecEngine != null)
                         tablerecEngine.Release();
                     tablerecEngine = new ComDocumentAIKit.ComDocumentAITableRec(ocrEngine, detectionEngine);
@@ -53,24 +54,24 @@ namespace RenvoNor.Converter
                 enableOCR = false;
             }
 
-            if ((excelOptions.WorksheetOpts == WorksheetOptions.ForEachBlock) && excelOptions.ContentOpts == ContentOptions.OnlyTable)
-                opts.excelMode = ConversionCore.ExcelMode.OneTableOneSheet;
+            if ((excelOptions.WorksheetOpts == WorksheetOptions.ForEachTable) && excelOptions.ContentOpts == ContentOptions.OnlyTable)
+                opts.excelMode = ExcelMode.OneTableOneSheet;
             else if (excelOptions.WorksheetOpts == WorksheetOptions.ForEachPage && excelOptions.ContentOpts == ContentOptions.OnlyTable)
-                opts.excelMode = ConversionCore.ExcelMode.PageTablesOneSheet;
+                opts.excelMode = ExcelMode.PageTablesOneSheet;
             else if (excelOptions.WorksheetOpts == WorksheetOptions.ForTheDocument && excelOptions.ContentOpts == ContentOptions.OnlyTable)
-                opts.excelMode = ConversionCore.ExcelMode.AllPagesTablesSingleSheet;
-            else if ((excelOptions.WorksheetOpts == WorksheetOptions.ForEachBlock) && excelOptions.ContentOpts == ContentOptions.AllContent)
-                opts.excelMode = ConversionCore.ExcelMode.PageTablesTextsOneSheet;
+                opts.excelMode = ExcelMode.AllPagesTablesSingleSheet;
+            else if ((excelOptions.WorksheetOpts == WorksheetOptions.ForEachTable) && excelOptions.ContentOpts == ContentOptions.AllContent)
+                opts.excelMode = ExcelMode.PageTablesTextsOneSheet;
             else if (excelOptions.WorksheetOpts == WorksheetOptions.ForEachPage && excelOptions.ContentOpts == ContentOptions.AllContent)
-                opts.excelMode = ConversionCore.ExcelMode.PageTablesTextsOneSheet;
+                opts.excelMode = ExcelMode.PageTablesTextsOneSheet;
             else if (excelOptions.WorksheetOpts == WorksheetOptions.ForTheDocument && excelOptions.ContentOpts == ContentOptions.AllContent)
-                opts.excelMode = ConversionCore.ExcelMode.AllPagesTablesTextsSingleSheet;
-            else if (excelOptions.ContentOpts == ContentOptions.TextAndImage)
-                opts.excelMode = ConversionCore.ExcelMode.PageTextsOnSheet;
+                opts.excelMode = ExcelMode.AllPagesTablesTextsSingleSheet;
+            else if (excelOptions.ContentOpts == ContentOptions.OnlyText)
+                opts.excelMode = ExcelMode.PageTextsOnSheet;
 
             mode = opts.excelMode;
 
-            GetOutputFilePath(StringResources.Strings.ExcelExtension(), outputFolderPath, ref outputFileName);
+            GetUniqueFileName(KeySignStrings.ExcelExtension(), outputFolderPath, ref outputFileName);
 
             IntPtr pointer = IntPtr.Zero;
             if (progress != null)
@@ -78,19 +79,19 @@ namespace RenvoNor.Converter
                 pointer = Marshal.GetFunctionPointerForDelegate(progress);
             }
 
-            if (opts.excelMode == ConversionCore.ExcelMode.PageTextsOnSheet)
+            if (opts.excelMode == ExcelMode.PageTextsOnSheet)
             {
                 convertHandler = IntPtr.Zero;
-                convertHandler = ConversionCore.NativeMethods.CreateExcelTextConverter(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
+                convertHandler = ConversionInternal.NativeMethods.PdfToExcelInitWork(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
                 if (convertHandler == IntPtr.Zero || pagesCount == 0)
                     return false;
 
-                UpdatePagesArray(ref pagesArray);
+                NormalizePages(ref pagesArray);
                 if (pagesArray.Length == 0)
                     return false;
 
                 IsConverting = true;
-                ConversionCore.NativeMethods.StartExcelTextConvert(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
+                ConversionInternal.NativeMethods.PdfToExcelStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
                 IsConverting = false;
 
                 convertHandler = IntPtr.Zero;
@@ -98,16 +99,16 @@ namespace RenvoNor.Converter
             else
             {
                 convertHandler = IntPtr.Zero;
-                convertHandler = ConversionCore.NativeMethods.CreateExcelTableConverter(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
+                convertHandler = ConversionInternal.NativeMethods.PdfToTableInitWork(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
                 if (convertHandler == IntPtr.Zero || pagesCount == 0)
                     return false;
 
-                UpdatePagesArray(ref pagesArray);
+                NormalizePages(ref pagesArray);
                 if (pagesArray.Length == 0)
                     return false;
 
                 IsConverting = true;
-                ConversionCore.NativeMethods.StartExcelTableConvert(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
+                ConversionInternal.NativeMethods.PdfToTableStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
                 IsConverting = false;
 
                 convertHandler = IntPtr.Zero;
@@ -121,10 +122,10 @@ namespace RenvoNor.Converter
             if (convertHandler == IntPtr.Zero)
                 return;
 
-            if (mode == ConversionCore.ExcelMode.PageTextsOnSheet)
-                ConversionCore.NativeMethods.CancelExcelTextConvert(convertHandler);
+            if (mode == ExcelMode.PageTextsOnSheet)
+                ConversionInternal.NativeMethods.PdfToExcelCancel(convertHandler);
             else
-                ConversionCore.NativeMethods.CancelExcelTableConvert(convertHandler);
+                ConversionInternal.NativeMethods.PdfToTableCancel(convertHandler);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using RenvoNor.Options;
+using RenvoNor.KeySign;
 using System.Runtime.InteropServices;
 using System.IO;
 
@@ -17,7 +18,7 @@ namespace RenvoNor.Converter
                 return false;
             }
 
-            ConversionCore.ConvertOptions opts = new ConversionCore.ConvertOptions();
+            ConvertOptions opts = new ConvertOptions();
             opts.isContainOcrBg = htmlOptions.IsContainOCRBgImage;
             opts.isContainImg = htmlOptions.IsContainImages;
             opts.isContainAnnot = htmlOptions.IsContainAnnotations;
@@ -26,7 +27,7 @@ namespace RenvoNor.Converter
 
             if (htmlOptions.IsAllowOCR || htmlOptions.IsAILayoutAnalysis)
             {
-                OCRCheck();
+                LoadOCR();
             }
 
             if ((htmlOptions.IsAllowOCR || htmlOptions.IsAILayoutAnalysis) && IsAllowOCR)
@@ -36,7 +37,7 @@ namespace RenvoNor.Converter
                     ocr_language = htmlOptions.OCRLanguage;
                     if (ocrEngine != null)
                         ocrEngine.Release();
-                    ocrEngine = new ComDocumentAIKit.ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, StringResources.Strings.OcrModelFolderName()), ocr_language);
+                    ocrEngine = new ComDocumentAIKit.ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, KeySignStrings.OcrLicenseFileName()), ocr_language);
                     if (tablerecEngine != null)
                         tablerecEngine.Release();
                     tablerecEngine = new ComDocumentAIKit.ComDocumentAITableRec(ocrEngine, detectionEngine);
@@ -53,15 +54,15 @@ namespace RenvoNor.Converter
                 enableOCR = false;
             }
 
-            GetOutputFilePath(StringResources.Strings.HtmlExtension(), outputFolderPath, ref outputFileName);
+            GetUniqueFileName(KeySignStrings.HtmlExtension(), outputFolderPath, ref outputFileName);
 
             convertHandler = IntPtr.Zero;
-            convertHandler = ConversionCore.NativeMethods.CreateHtmlConverter(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
+            convertHandler = ConversionInternal.NativeMethods.PdfToHTMLInitWork(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
 
             if (convertHandler == IntPtr.Zero || pagesCount == 0)
                 return false;
 
-            UpdatePagesArray(ref pagesArray);
+            NormalizePages(ref pagesArray);
 
             if (pagesArray.Length == 0)
                 return false;
@@ -72,7 +73,7 @@ namespace RenvoNor.Converter
                 pointer = Marshal.GetFunctionPointerForDelegate(progress);
             }
             IsConverting = true;
-            ConversionCore.NativeMethods.StartHtmlConvert(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
+            ConversionInternal.NativeMethods.PdfToHTMLStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
             IsConverting = false;
 
             convertHandler = IntPtr.Zero;
@@ -83,7 +84,7 @@ namespace RenvoNor.Converter
         public override void Cancel()
         {
             if (convertHandler != IntPtr.Zero)
-                ConversionCore.NativeMethods.CancelHtmlConvert(convertHandler);
+                ConversionInternal.NativeMethods.PdfToHTMLCancel(convertHandler);
         }
     }
 }

@@ -1,4 +1,5 @@
 using RenvoNor.Options;
+using RenvoNor.KeySign;
 using System;
 using System.Runtime.InteropServices;
 
@@ -16,19 +17,19 @@ namespace RenvoNor.Converter
                 return false;
             }
 
-            ConversionCore.ConvertOptions opts = new ConversionCore.ConvertOptions();
+            ConvertOptions opts = new ConvertOptions();
             opts.isContainAnnot = imgOptions.IsContainAnnotations;
             opts.imgType = imgOptions.ImageType;
             opts.imgDpi = imgOptions.ImageDpi;
 
-            UpdatePagesArray(ref pagesArray);
+            NormalizePages(ref pagesArray);
             if (pagesArray.Length == 0)
                 return false;
 
-            GetOutputFilePath(outputFolderPath, ref outputFileName);
+            GetUniqueFolderName(outputFolderPath, ref outputFileName);
 
             convertHandler = IntPtr.Zero;
-            convertHandler = ConversionCore.NativeMethods.CreateImgConverter(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
+            convertHandler = ConversionInternal.NativeMethods.PdfToImgInitWork(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
 
             if (convertHandler == IntPtr.Zero || pagesCount == 0)
                 return false;
@@ -39,7 +40,7 @@ namespace RenvoNor.Converter
                 pointer = Marshal.GetFunctionPointerForDelegate(progress);
             }
             IsConverting = true;
-            ConversionCore.NativeMethods.StartImgConvert(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
+            ConversionInternal.NativeMethods.PdfToImgStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
             IsConverting = false;
 
             convertHandler = IntPtr.Zero;
@@ -50,7 +51,7 @@ namespace RenvoNor.Converter
         public override void Cancel()
         {
             if (convertHandler != IntPtr.Zero)
-                ConversionCore.NativeMethods.CancelImgConvert(convertHandler);
+                ConversionInternal.NativeMethods.PdfToImgCancel(convertHandler);
         }
     }
 }

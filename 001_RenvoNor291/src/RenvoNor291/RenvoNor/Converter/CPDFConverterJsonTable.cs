@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using ComDocumentAIKit;
 using RenvoNor.Options;
+using RenvoNor.KeySign;
 
 namespace RenvoNor.Converter
 {
@@ -17,11 +18,11 @@ namespace RenvoNor.Converter
                 errorCode = ConvertError.ERR_CONVERTING;
                 return false;
             }
-            ConversionCore.ConvertOptions opts = new ConversionCore.ConvertOptions();
+            ConvertOptions opts = new ConvertOptions();
             opts.isOnlyAiTable = jsonOptions.IsAILayoutAnalysis;
             if (jsonOptions.IsAllowOCR || jsonOptions.IsAILayoutAnalysis)
             {
-                OCRCheck();
+                LoadOCR();
             }
 
             if ((jsonOptions.IsAllowOCR || jsonOptions.IsAILayoutAnalysis) && IsAllowOCR)
@@ -31,7 +32,7 @@ namespace RenvoNor.Converter
                     ocr_language = jsonOptions.OCRLanguage;
                     if (ocrEngine != null)
                         ocrEngine.Release();
-                    ocrEngine = new ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, StringResources.Strings.OcrModelFolderName()), ocr_language);
+                    ocrEngine = new ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, KeySignStrings.OcrLicenseFileName()), ocr_language);
                     if (tablerecEngine != null)
                         tablerecEngine.Release();
                     tablerecEngine = new ComDocumentAITableRec(ocrEngine, detectionEngine);
@@ -47,14 +48,14 @@ namespace RenvoNor.Converter
                 opts.isAllowOcr = false;
                 enableOCR = false;
             }
-            GetOutputFilePath(StringResources.Strings.JsonExtension(), outputFolderPath, ref outputFileName);
+            GetUniqueFileName(KeySignStrings.JsonExtension(), outputFolderPath, ref outputFileName);
 
-            UpdatePagesArray(ref pagesArray);
+            NormalizePages(ref pagesArray);
             if (pagesArray.Length == 0)
                 return false;
 
             convertHandler = System.IntPtr.Zero;
-            convertHandler = ConversionCore.NativeMethods.CreateJsonTableConverter(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
+            convertHandler = ConversionInternal.NativeMethods.PdfToTableJsonInitWork(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
 
             if (convertHandler == IntPtr.Zero)
                 return false;
@@ -65,12 +66,12 @@ namespace RenvoNor.Converter
                 pointer = Marshal.GetFunctionPointerForDelegate(progress);
             }
             IsConverting = true;
-            string result = StringResources.Strings.DefaultResultText();
-            ConversionCore.NativeMethods.StartJsonTableConvert(convertHandler, pagesArray, pagesArray.Length, pointer, ref result);
+            string result = KeySignStrings.DefaultResultText();
+            ConversionInternal.NativeMethods.PdfToTableJsonStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref result);
             IsConverting = false;
 
             convertHandler = IntPtr.Zero;
-            outputFileName = Path.Combine(outputFolderPath, outputFileName + StringResources.Strings.JsonExtension());
+            outputFileName = Path.Combine(outputFolderPath, outputFileName + KeySignStrings.JsonExtension());
             errorCode = ConvertError.ERR_SUS;
             return true;
         }
@@ -78,7 +79,7 @@ namespace RenvoNor.Converter
         public override void Cancel()
         {
             if (convertHandler != IntPtr.Zero)
-                ConversionCore.NativeMethods.CancelJsonTableConvert(convertHandler);
+                ConversionInternal.NativeMethods.PdfToTableJsonCancel(convertHandler);
         }
     }
 }

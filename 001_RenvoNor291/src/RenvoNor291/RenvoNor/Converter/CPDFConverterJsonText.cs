@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.IO;
 using ComDocumentAIKit;
 using RenvoNor.Options;
+using RenvoNor.KeySign;
 
 namespace RenvoNor.Converter
 {
@@ -18,12 +19,12 @@ namespace RenvoNor.Converter
                 return false;
             }
 
-            ConversionCore.ConvertOptions opts = new ConversionCore.ConvertOptions();
+            ConvertOptions opts = new ConvertOptions();
             opts.isOnlyAiTable = false;
 
             if (jsonOptions.IsAllowOCR || jsonOptions.IsAILayoutAnalysis)
             {
-                OCRCheck();
+                LoadOCR();
             }
 
             if ((jsonOptions.IsAllowOCR || jsonOptions.IsAILayoutAnalysis) && IsAllowOCR)
@@ -33,7 +34,7 @@ namespace RenvoNor.Converter
                     ocr_language = jsonOptions.OCRLanguage;
                     if (ocrEngine != null)
                         ocrEngine.Release();
-                    ocrEngine = new ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, StringResources.Strings.OcrModelFolderName()), ocr_language);
+                    ocrEngine = new ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, KeySignStrings.OcrLicenseFileName()), ocr_language);
                     if (tablerecEngine != null)
                         tablerecEngine.Release();
                     tablerecEngine = new ComDocumentAITableRec(ocrEngine, detectionEngine);
@@ -49,14 +50,14 @@ namespace RenvoNor.Converter
                 opts.isAllowOcr = false;
                 enableOCR = false;
             }
-            GetOutputFilePath(StringResources.Strings.JsonExtension(), outputFolderPath, ref outputFileName);
+            GetUniqueFileName(KeySignStrings.JsonExtension(), outputFolderPath, ref outputFileName);
 
-            UpdatePagesArray(ref pagesArray);
+            NormalizePages(ref pagesArray);
             if (pagesArray.Length == 0)
                 return false;
 
             convertHandler = IntPtr.Zero;
-            convertHandler = ConversionCore.NativeMethods.CreateJsonTextConverter(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
+            convertHandler = ConversionInternal.NativeMethods.PdfToJsonTextInitWork(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
 
             if (convertHandler == IntPtr.Zero)
                 return false;
@@ -67,12 +68,12 @@ namespace RenvoNor.Converter
                 pointer = Marshal.GetFunctionPointerForDelegate(progress);
             }
             IsConverting = true;
-            string result = StringResources.Strings.DefaultResultText();
-            ConversionCore.NativeMethods.StartJsonTextConvert(convertHandler, pagesArray, pagesArray.Length, pointer, ref result);
+            string result = KeySignStrings.DefaultResultText();
+            ConversionInternal.NativeMethods.PdfToJsonTextStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref result);
             IsConverting = false;
 
             convertHandler = IntPtr.Zero;
-            outputFileName = Path.Combine(outputFolderPath, outputFileName + StringResources.Strings.JsonExtension());
+            outputFileName = Path.Combine(outputFolderPath, outputFileName + KeySignStrings.JsonExtension());
             errorCode = ConvertError.ERR_SUS;
             return true;
         }
@@ -80,7 +81,7 @@ namespace RenvoNor.Converter
         public override void Cancel()
         {
             if (convertHandler != IntPtr.Zero)
-                ConversionCore.NativeMethods.CancelJsonTextConvert(convertHandler);
+                ConversionInternal.NativeMethods.PdfToJsonTextCancel(convertHandler);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using RenvoNor.Options;
+using RenvoNor.KeySign;
 using System.Runtime.InteropServices;
 using System.IO;
 
@@ -17,7 +18,7 @@ namespace RenvoNor.Converter
                 return false;
             }
 
-            ConversionCore.ConvertOptions opts = new ConversionCore.ConvertOptions();
+            ConvertOptions opts = new ConvertOptions();
             opts.isContainOcrBg = pptOptions.IsContainOCRBgImage;
             opts.isContainImg = pptOptions.IsContainImages;
             opts.isContainAnnot = pptOptions.IsContainAnnotations;
@@ -25,7 +26,7 @@ namespace RenvoNor.Converter
 
             if (pptOptions.IsAllowOCR || pptOptions.IsAILayoutAnalysis)
             {
-                OCRCheck();
+                LoadOCR();
             }
 
             if ((pptOptions.IsAllowOCR || pptOptions.IsAILayoutAnalysis) && IsAllowOCR)
@@ -35,7 +36,7 @@ namespace RenvoNor.Converter
                     ocr_language = pptOptions.OCRLanguage;
                     if (ocrEngine != null)
                         ocrEngine.Release();
-                    ocrEngine = new ComDocumentAIKit.ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, StringResources.Strings.OcrModelFolderName()), ocr_language);
+                    ocrEngine = new ComDocumentAIKit.ComDocumentAIOCR(Path.Combine(ocrModelFolderPath, KeySignStrings.OcrLicenseFileName()), ocr_language);
                     if (tablerecEngine != null)
                         tablerecEngine.Release();
                     tablerecEngine = new ComDocumentAIKit.ComDocumentAITableRec(ocrEngine, detectionEngine);
@@ -52,15 +53,15 @@ namespace RenvoNor.Converter
                 enableOCR = false;
             }
 
-            GetOutputFilePath(StringResources.Strings.PptExtension(), outputFolderPath, ref outputFileName);
+            GetUniqueFileName(KeySignStrings.PptExtension(), outputFolderPath, ref outputFileName);
 
             convertHandler = IntPtr.Zero;
-            convertHandler = ConversionCore.NativeMethods.CreatePptConverter(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
+            convertHandler = ConversionInternal.NativeMethods.PdfToPPTInitWork(inputFilePath, outputFolderPath, outputFileName, password, opts, ref errorCode);
 
             if (convertHandler == IntPtr.Zero || pagesCount == 0)
                 return false;
 
-            UpdatePagesArray(ref pagesArray);
+            NormalizePages(ref pagesArray);
             if (pagesArray.Length == 0)
                 return false;
 
@@ -70,7 +71,7 @@ namespace RenvoNor.Converter
                 pointer = Marshal.GetFunctionPointerForDelegate(progress);
             }
             IsConverting = true;
-            ConversionCore.NativeMethods.StartPptConvert(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
+            ConversionInternal.NativeMethods.PdfToPPTStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
             IsConverting = false;
 
             convertHandler = IntPtr.Zero;
@@ -81,7 +82,7 @@ namespace RenvoNor.Converter
         public override void Cancel()
         {
             if (convertHandler != IntPtr.Zero)
-                ConversionCore.NativeMethods.CancelPptConvert(convertHandler);
+                ConversionInternal.NativeMethods.PdfToPPTCancel(convertHandler);
         }
     }
 }
