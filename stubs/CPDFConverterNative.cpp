@@ -50,16 +50,10 @@ static std::vector<std::string> g_ocr_results;
 
 static std::string utf8(const char16_t *s)
 {
-    std::string o;
-    for (size_t i = 0; s && s[i]; i++) {
-        char32_t c = s[i];
-        if (c >= 0xD800 && c < 0xDC00 && s[i + 1]) c = 0x10000 + ((c - 0xD800) << 10) + (s[++i] - 0xDC00);
-        if (c < 0x80) o += (char)c;
-        else if (c < 0x800) { o += (char)(0xC0 | c >> 6); o += (char)(0x80 | (c & 0x3F)); }
-        else if (c < 0x10000) { o += (char)(0xE0 | c >> 12); o += (char)(0x80 | (c >> 6 & 0x3F)); o += (char)(0x80 | (c & 0x3F)); }
-        else { o += (char)(0xF0 | c >> 18); o += (char)(0x80 | (c >> 12 & 0x3F)); o += (char)(0x80 | (c >> 6 & 0x3F)); o += (char)(0x80 | (c & 0x3F)); }
-    }
-    return o;
+    poppler::ustring u;
+    for (size_t i = 0; s && s[i]; i++) u.push_back(s[i]);
+    poppler::byte_array bytes = u.to_utf8();
+    return std::string(bytes.begin(), bytes.end());
 }
 
 // malloc'd UTF-16 copy, freed by .NET

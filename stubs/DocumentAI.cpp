@@ -181,11 +181,10 @@ static int ocr_lines(TessModel *m, CSImage *img, bool with_text, OCRBoxInfo **de
     return E_SUCCESS;
 }
 
-static DetectionInfo *detections(const std::vector<DetectionInfo> &found, int *count)
+template <class T> static T *copied(const std::vector<T> &v)
 {
-    *count = (int)found.size();
-    DetectionInfo *out = (DetectionInfo *)malloc(sizeof(DetectionInfo) * (found.size() + 1));
-    std::copy(found.begin(), found.end(), out);
+    T *out = (T *)malloc(sizeof(T) * (v.size() + 1));
+    std::copy(v.begin(), v.end(), out);
     return out;
 }
 
@@ -212,13 +211,6 @@ static std::vector<LineInfo> ruled_lines(PIX *binary, bool horizontal)
         merged.push_back(l);
     }
     return merged;
-}
-
-template <class T> static T *copied(const std::vector<T> &v)
-{
-    T *out = (T *)malloc(sizeof(T) * (v.size() + 1));
-    std::copy(v.begin(), v.end(), out);
-    return out;
 }
 
 extern "C" {
@@ -359,7 +351,8 @@ int sdk_detection_layout_analysis_infer(void **handle, CSImage *img, DetectionIn
         } while (it->Next(tesseract::RIL_BLOCK));
         delete it;
     }
-    *result = detections(found, count);
+    *count = (int)found.size();
+    *result = copied(found);
     return E_SUCCESS;
 }
 
@@ -411,7 +404,8 @@ int sdk_detection_seal_infer(void **handle, CSImage *img, DetectionInfo **result
     pixDestroy(&joined);
     pixDestroy(&red);
     pixDestroy(&rgb);
-    *result = detections(stamps, count);
+    *count = (int)stamps.size();
+    *result = copied(stamps);
     return E_SUCCESS;
 }
 
