@@ -95,6 +95,7 @@ namespace RenvoNor.Converter
 
             IsConverting = true;
             ConversionInternal.NativeMethods.PdfToTxtStartWork(convertHandler, pagesArray, pagesArray.Length, progressPt, ref outputFileName);
+            GC.KeepAlive(progress);
             IsConverting = false;
             convertHandler = IntPtr.Zero;
             return true;

@@ -121,6 +121,7 @@ namespace RenvoNor.Converter
 
             IsConverting = true;
             ConversionInternal.NativeMethods.PdfToWordStartWork(convertHandler, pagesArray, pagesArray.Length, progressPt, ref outputFileName);
+            GC.KeepAlive(progress);
             IsConverting = false;
             convertHandler = IntPtr.Zero;
             return true;

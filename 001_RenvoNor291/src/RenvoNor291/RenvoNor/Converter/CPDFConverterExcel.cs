@@ -113,6 +113,7 @@ namespace RenvoNor.Converter
 
                 convertHandler = IntPtr.Zero;
             }
+            GC.KeepAlive(progress);
 
             return true;
         }

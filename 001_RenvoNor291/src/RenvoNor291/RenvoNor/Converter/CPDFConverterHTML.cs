@@ -74,6 +74,7 @@ namespace RenvoNor.Converter
             }
             IsConverting = true;
             ConversionInternal.NativeMethods.PdfToHTMLStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
+            GC.KeepAlive(progress);
             IsConverting = false;
 
             convertHandler = IntPtr.Zero;

@@ -41,6 +41,7 @@ namespace RenvoNor.Converter
             }
             IsConverting = true;
             ConversionInternal.NativeMethods.PdfToImgStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
+            GC.KeepAlive(progress);
             IsConverting = false;
 
             convertHandler = IntPtr.Zero;

@@ -68,6 +68,7 @@ namespace RenvoNor.Converter
             IsConverting = true;
             string result = KeySignStrings.DefaultResultText();
             ConversionInternal.NativeMethods.PdfToTableJsonStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref result);
+            GC.KeepAlive(progress);
             IsConverting = false;
 
             convertHandler = IntPtr.Zero;

@@ -70,6 +70,7 @@ namespace RenvoNor.Converter
             IsConverting = true;
             string result = KeySignStrings.DefaultResultText();
             ConversionInternal.NativeMethods.PdfToJsonTextStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref result);
+            GC.KeepAlive(progress);
             IsConverting = false;
 
             convertHandler = IntPtr.Zero;

@@ -62,6 +62,7 @@ namespace RenvoNor.Converter
             }
             IsConverting = true;
             ConversionInternal.NativeMethods.PdfToEditableStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
+            GC.KeepAlive(progress);
             IsConverting = false;
 
             convertHandler = IntPtr.Zero;

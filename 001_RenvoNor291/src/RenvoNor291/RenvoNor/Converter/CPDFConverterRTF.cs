@@ -72,6 +72,7 @@ namespace RenvoNor.Converter
             }
             IsConverting = true;
             ConversionInternal.NativeMethods.PdfToRTFStartWork(convertHandler, pagesArray, pagesArray.Length, pointer, ref outputFileName);
+            GC.KeepAlive(progress);
             IsConverting = false;
 
             convertHandler = IntPtr.Zero;
