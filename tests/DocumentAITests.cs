@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using ComDocumentAIKit;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -12,6 +13,11 @@ namespace SDK.Tests
     {
         static string Model => Path.Combine(Native.Models, "documentai.model");
         static string Missing => Path.Combine(Native.Models, "missing.model");
+
+        // glibc: with a fixed threshold every block of 64 KiB or more is mmapped, and mallinfo2's hblkhd counts them all
+        [DllImport("libc")] static extern int mallopt(int param, int value);
+        [DllImport("libc")] static extern MallInfo2 mallinfo2();
+        struct MallInfo2 { public nuint arena, ordblks, smblks, hblks, hblkhd, usmblks, fsmblks, uordblks, fordblks, keepcost; }
 
         public DocumentAITests()
         {
@@ -184,6 +190,14 @@ namespace SDK.Tests
             Assert.Contains(gray, b => b < 100);
             Assert.Empty(process.Grayscale(Native.Data("missing.png"), out err));
             Assert.Equal(ErrorCode.e_FILE_NOT_FOUND, err);
+
+            // every call releases the images it made
+            mallopt(-3, 64 * 1024); // M_MMAP_THRESHOLD
+            long before = (long)mallinfo2().hblkhd;
+            process.MagicColor(image, ""); process.MagicColor(data, ""); process.MagicColor(image, out _); process.MagicColor(data, out _);
+            process.Dewarp(image, ""); process.Dewarp(data, ""); process.Dewarp(image, out _); process.Dewarp(data, out _);
+            process.Grayscale(image, ""); process.Grayscale(data, ""); process.Grayscale(image, out _); process.Grayscale(data, out _);
+            Assert.InRange((long)mallinfo2().hblkhd - before, long.MinValue, pixels);
         }
 
         [Fact]

@@ -95,6 +95,7 @@ namespace ComDocumentAIKit
                 // Save to file
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS && output_path.Length > 0)
                     ComDocumentAI.CSImageSave(ref output, output_path);
+                ComDocumentAI.CSImageRelease(ref output);
             }
             else
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
@@ -129,6 +130,7 @@ namespace ComDocumentAIKit
                 {
                     result = new byte[output.width * output.height];
                     Marshal.Copy(output.data, result, 0, result.Length);
+                    ComDocumentAI.CSImageRelease(ref output);
                 }
                 else
                     result = Array.Empty<byte>();
@@ -165,6 +167,7 @@ namespace ComDocumentAIKit
                 // Save to file
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS && output_path.Length > 0)
                     ComDocumentAI.CSImageSave(ref output, output_path);
+                ComDocumentAI.CSImageRelease(ref output);
             }
             else
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
@@ -199,6 +202,7 @@ namespace ComDocumentAIKit
                 {
                     result = new byte[output.width * output.height];
                     Marshal.Copy(output.data, result, 0, result.Length);
+                    ComDocumentAI.CSImageRelease(ref output);
                 }
                 else
                     result = Array.Empty<byte>();
@@ -234,6 +238,7 @@ namespace ComDocumentAIKit
                 // Save to file
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS && output_path.Length > 0)
                     ComDocumentAI.CSImageSave(ref output.image, output_path);
+                ComDocumentAI.CSImageRelease(ref output.image);
             }
             else
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
@@ -268,6 +273,7 @@ namespace ComDocumentAIKit
                 {
                     result = new byte[output.image.width * output.image.height];
                     Marshal.Copy(output.image.data, result, 0, result.Length);
+                    ComDocumentAI.CSImageRelease(ref output.image);
                 }
                 else
                     result = Array.Empty<byte>();
@@ -305,6 +311,7 @@ namespace ComDocumentAIKit
                 // Save to file
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS && output_path.Length > 0)
                     ComDocumentAI.CSImageSave(ref output.image, output_path);
+                ComDocumentAI.CSImageRelease(ref output.image);
             }
             else
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
@@ -339,6 +346,7 @@ namespace ComDocumentAIKit
                 {
                     result = new byte[output.image.width * output.image.height];
                     Marshal.Copy(output.image.data, result, 0, result.Length);
+                    ComDocumentAI.CSImageRelease(ref output.image);
                 }
             }
             else
@@ -372,6 +380,7 @@ namespace ComDocumentAIKit
                 // Save to file
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS && output_path.Length > 0)
                     ComDocumentAI.CSImageSave(ref output, output_path);
+                ComDocumentAI.CSImageRelease(ref output);
             }
             else
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
@@ -407,6 +416,7 @@ namespace ComDocumentAIKit
                 {
                     result = new byte[output.width * output.height];
                     Marshal.Copy(output.data, result, 0, result.Length);
+                    ComDocumentAI.CSImageRelease(ref output);
                 }
             }
             else
@@ -440,6 +450,7 @@ namespace ComDocumentAIKit
                 // Save to file
                 if (err == ComDocumentAIResult.ErrorCode.e_SUCCESS && output_path.Length > 0)
                     ComDocumentAI.CSImageSave(ref output, output_path);
+                ComDocumentAI.CSImageRelease(ref output);
             }
             else
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ReadImageFail);
@@ -475,6 +486,7 @@ namespace ComDocumentAIKit
                 {
                     result = new byte[output.width * output.height];
                     Marshal.Copy(output.data, result, 0, result.Length);
+                    ComDocumentAI.CSImageRelease(ref output);
                 }
             }
             else
