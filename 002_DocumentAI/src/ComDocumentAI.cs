@@ -164,7 +164,7 @@ namespace ComDocumentAIKit
         /// </returns>
         internal static CSImage CSImageCreate(string img_path, out int err){
             CSImage result;
-            err = native_CSImage_create(Encoding.UTF8.GetBytes(img_path), out result);
+            err = native_CSImage_create(Encoding.UTF8.GetBytes(img_path + "\0"), out result);
             return result;
         }
 
@@ -261,7 +261,7 @@ namespace ComDocumentAIKit
         /// <returns> DocumentAIRet Code 0 on success, other value on failure.
         /// </returns>
         internal static int CSImageSave(ref CSImage src, string dst){
-            return native_CSImage_save(ref src, Encoding.UTF8.GetBytes(dst));
+            return native_CSImage_save(ref src, Encoding.UTF8.GetBytes(dst + "\0"));
         }
 
         /// <summary>

@@ -77,14 +77,14 @@ namespace ComDocumentAIKit
         }
 
         public ComDocumentAIDetection(string model) {
-            err_ = (ErrorCode)native_detection_layout_analysis_create(Encoding.UTF8.GetBytes(model), out native_handle_);
+            err_ = (ErrorCode)native_detection_layout_analysis_create(Encoding.UTF8.GetBytes(model + "\0"), out native_handle_);
 
             if(err_ != ErrorCode.e_SUCCESS){
                 native_handle_ = IntPtr.Zero;
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_LayoutModelOpenFail + err_.ToString());
             }
 
-            err_ = (ErrorCode)native_detection_seal_create(Encoding.UTF8.GetBytes(model), out native_handle_1);
+            err_ = (ErrorCode)native_detection_seal_create(Encoding.UTF8.GetBytes(model + "\0"), out native_handle_1);
 
             if(err_ != ErrorCode.e_SUCCESS){
                 native_handle_1 = IntPtr.Zero;

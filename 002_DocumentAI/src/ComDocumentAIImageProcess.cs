@@ -28,13 +28,13 @@ namespace ComDocumentAIKit
         /// <param name="model">image enhancement model path</param>
         public ComDocumentAIImageProcess(string model)
         {
-            err_ = (ComDocumentAIResult.ErrorCode)sdk_image_magic_color_create(Encoding.UTF8.GetBytes(model), out native_handle_);
+            err_ = (ComDocumentAIResult.ErrorCode)sdk_image_magic_color_create(Encoding.UTF8.GetBytes(model + "\0"), out native_handle_);
             if (err_ != ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
                 native_handle_ = IntPtr.Zero;
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_MagicColorCreateFail + err_.ToString());
             }
-            err_ = (ComDocumentAIResult.ErrorCode)sdk_image_dewarp_create(Encoding.UTF8.GetBytes(model), out hDewarpModel);
+            err_ = (ComDocumentAIResult.ErrorCode)sdk_image_dewarp_create(Encoding.UTF8.GetBytes(model + "\0"), out hDewarpModel);
             if (err_ != ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
                 hDewarpModel = IntPtr.Zero;

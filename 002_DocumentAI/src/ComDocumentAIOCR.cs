@@ -32,7 +32,7 @@ namespace ComDocumentAIKit
         /// <param name="language">select language</param>
         public ComDocumentAIOCR(string model, Language language)
         {
-            err_ = (ComDocumentAIResult.ErrorCode)sdk_ocr_ocr_create(Encoding.UTF8.GetBytes(model), out native_handle_, language);
+            err_ = (ComDocumentAIResult.ErrorCode)sdk_ocr_ocr_create(Encoding.UTF8.GetBytes(model + "\0"), out native_handle_, language);
             if (err_ != ComDocumentAIResult.ErrorCode.e_SUCCESS)
             {
                 native_handle_ = IntPtr.Zero;

@@ -34,7 +34,7 @@ namespace ComDocumentAIKit
         /// Table recognition with its own model
         /// </summary>
         public ComDocumentAITableRec(string model_path, bool enable_table_detection, bool enable_ocr_rec, ComDocumentAIOCR.Language language) {
-            err_ = (ComDocumentAIResult.ErrorCode)native_table_rec_create(Encoding.UTF8.GetBytes(model_path), enable_table_detection, enable_ocr_rec, language, out native_handle_);
+            err_ = (ComDocumentAIResult.ErrorCode)native_table_rec_create(Encoding.UTF8.GetBytes(model_path + "\0"), enable_table_detection, enable_ocr_rec, language, out native_handle_);
             if(err_ != ComDocumentAIResult.ErrorCode.e_SUCCESS){
                 native_handle_ = IntPtr.Zero;
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_ModelFunctionUnsupported + err_.ToString());

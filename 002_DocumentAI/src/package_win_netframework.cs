@@ -265,7 +265,7 @@ namespace ComDocumentAIKit{//ComDocumentAIKit namespace for class ComDocumentAIH
         public static string GetModelInfo(string model_path, out ComDocumentAIResult.ErrorCode err){
             string result = StringConstants.getInstance().sJson_Empty;
             StringBuilder buffer = new StringBuilder(4096);
-            err = (ComDocumentAIResult.ErrorCode)native_model_info(Encoding.UTF8.GetBytes(model_path), buffer);
+            err = (ComDocumentAIResult.ErrorCode)native_model_info(Encoding.UTF8.GetBytes(model_path + "\0"), buffer);
             if(err == ComDocumentAIResult.ErrorCode.e_SUCCESS){
                 result = buffer.ToString();
             }else{
