@@ -145,7 +145,7 @@ namespace ComDocumentAIKit
                         }
 
                     }
-                    str += "]";
+                    str += "],";
                     str += "\"ocrText\":\"" + text + "\",\"ocrProb\":" + rec_scores.ToString() + ",";
                     str += "\"oriDegree\":" + cls_labels.ToString() + ",\"oriProb\":" + cls_scores.ToString();
                     str += "}";
@@ -169,7 +169,7 @@ namespace ComDocumentAIKit
                 else if (rec_scores > 0 && cls_scores == 0)
                 {
                     str = "{";
-                    str += "\"ocrText\":\"" + text + "\",\"ocrProb\":" + rec_scores.ToString() + ",";
+                    str += "\"ocrText\":\"" + text + "\",\"ocrProb\":" + rec_scores.ToString();
                     str += "}";
                     return str;
                 }
@@ -224,7 +224,7 @@ namespace ComDocumentAIKit
             {
                 string str = "{";
                 if (boxes != null)
-                    str += "\"" + "box" + "\":" + "[" + boxes[0] + "," + boxes[1] + "," + boxes[2] + "," + boxes[3] + "],\"scores\":" + scores + ",\"labels\":" + labels + "}";
+                    str += "\"" + "box" + "\":" + "[" + boxes[0] + "," + boxes[1] + "," + boxes[2] + "," + boxes[3] + "],\"scores\":" + scores + ",\"labels\":\"" + labels + "\"}";
 
                 return str;
             }
@@ -266,10 +266,10 @@ namespace ComDocumentAIKit
 
             public override string ToString()
             {
-                string str = "{";
+                string str = "[";
                 for (int i = 0; i < boxes.Count; i++)
-                    str += "{\"" + "box" + "\":" + boxes[i].ToString() + ",\"labels\":" + labels[i].ToString() + ",\"scores\":" + scores[i].ToString() + "}";
-
+                    str += (i > 0 ? "," : "") + "{\"" + "box" + "\":" + boxes[i].ToString() + ",\"labels\":\"" + labels[i].ToString() + "\",\"scores\":" + scores[i].ToString() + "}";
+                str += "]";
                 return str;
             }
         }
