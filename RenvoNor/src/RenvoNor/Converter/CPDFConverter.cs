@@ -311,7 +311,7 @@ namespace RenvoNor.Converter
             }
 
             List<ComDocumentAIResult.TableRecResult> tablerec_result = tablerecEngine.Predict(imgPath, true, false, ComDocumentAITableRec.TableType.FramedTable, out err);
-            if (err != ComDocumentAIResult.ErrorCode.e_SUCCESS && (int)err != -200)
+            if (err != ComDocumentAIResult.ErrorCode.e_SUCCESS && err != ComDocumentAIResult.ErrorCode.e_INVALID_TABLE)
             {
                 return false;
             }
