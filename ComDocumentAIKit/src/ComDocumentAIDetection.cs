@@ -10,7 +10,7 @@ namespace ComDocumentAIKit
 {//ComDocumentAIKit namespace for class ComDocumentAIDetection
     public class ComDocumentAIDetection : ComDocumentAI
     {
-        internal IntPtr native_handle_1;
+        internal IntPtr native_seal_handle_;
 
         /// <summary>
         /// Provide native method sdk_detection_layout_analysis_create for calling from .Net Frame
@@ -67,12 +67,12 @@ namespace ComDocumentAIKit
 
         internal ComDocumentAIDetection() {
             native_handle_ = IntPtr.Zero;
-            native_handle_1 = IntPtr.Zero;
+            native_seal_handle_ = IntPtr.Zero;
         }
 
         ~ComDocumentAIDetection() {
-            if(native_handle_1 != IntPtr.Zero){
-                ComDocumentAI.Release(ref native_handle_1);
+            if(native_seal_handle_ != IntPtr.Zero){
+                ComDocumentAI.Release(ref native_seal_handle_);
             }
         }
 
@@ -84,10 +84,10 @@ namespace ComDocumentAIKit
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_LayoutModelOpenFail + err_.ToString());
             }
 
-            err_ = (ErrorCode)native_detection_seal_create(Encoding.UTF8.GetBytes(model + "\0"), out native_handle_1);
+            err_ = (ErrorCode)native_detection_seal_create(Encoding.UTF8.GetBytes(model + "\0"), out native_seal_handle_);
 
             if(err_ != ErrorCode.e_SUCCESS){
-                native_handle_1 = IntPtr.Zero;
+                native_seal_handle_ = IntPtr.Zero;
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_StampModelOpenFail + err_.ToString());
             }
         }
@@ -135,11 +135,11 @@ namespace ComDocumentAIKit
             {
                 ComDocumentAI.Release(ref native_handle_);
             }
-            if (native_handle_1 != IntPtr.Zero)
+            if (native_seal_handle_ != IntPtr.Zero)
             {
-                ComDocumentAI.Release(ref native_handle_1);
+                ComDocumentAI.Release(ref native_seal_handle_);
             }
-            native_handle_ = native_handle_1 = IntPtr.Zero;
+            native_handle_ = native_seal_handle_ = IntPtr.Zero;
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace ComDocumentAIKit
         /// <param name="err">DocumentAIRet type for getting return code of native's Stamp Detection Inference</param>
         /// <returns>return List of DetectionResult if success, return empty list if fail.</returns>
         public List<DetectionResult> StampDetection(string image_path, out ErrorCode err) {
-            if(native_handle_1 == IntPtr.Zero){
+            if(native_seal_handle_ == IntPtr.Zero){
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_LayoutModelLoadedFail, new Exception());
                 err = ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return new List<DetectionResult>();
@@ -202,7 +202,7 @@ namespace ComDocumentAIKit
                 IntPtr hDetResult = new IntPtr();
                 int out_size;
 
-                err = (ErrorCode)native_detection_seal_infer(ref native_handle_1, ref src, out hDetResult, out out_size);
+                err = (ErrorCode)native_detection_seal_infer(ref native_seal_handle_, ref src, out hDetResult, out out_size);
                 
                 result = DocumentAINative.ResultParser.ParseDetectionResults(hDetResult, out_size);
 
@@ -224,7 +224,7 @@ namespace ComDocumentAIKit
         /// <param name="err">DocumentAIRet type for getting return code of native's Stamp Detection Inference</param>
         /// <returns>return List of DetectionResult if success, return empty list if fail.</returns>
         public List<DetectionResult> StampDetection(byte[] data, out ErrorCode err) {
-            if(native_handle_1 == IntPtr.Zero){
+            if(native_seal_handle_ == IntPtr.Zero){
                 Logger.getInstance().WriteError(StringConstants.getInstance().sErr_LayoutModelLoadedFail, new Exception());
                 err = ErrorCode.e_MODEL_FUNCTION_UNSUPPORTED;
                 return new List<DetectionResult>();
@@ -239,7 +239,7 @@ namespace ComDocumentAIKit
                 IntPtr hDetResult = new IntPtr();
                 int out_size;
 
-                err = (ErrorCode)native_detection_seal_infer(ref native_handle_1, ref src, out hDetResult, out out_size);
+                err = (ErrorCode)native_detection_seal_infer(ref native_seal_handle_, ref src, out hDetResult, out out_size);
                 
                 result = DocumentAINative.ResultParser.ParseDetectionResults(hDetResult, out_size);
                 
