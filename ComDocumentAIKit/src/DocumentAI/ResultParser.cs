@@ -8,35 +8,27 @@ namespace DocumentAINative
 {
     internal class ResultParser : ComDocumentAIKit.ComDocumentAI
     {
-        internal static List<ComDocumentAIKit.ComDocumentAIResult.OCRResult> ParseOCRResults(IntPtr m, IntPtr n, int o)
+        internal static List<ComDocumentAIKit.ComDocumentAIResult.OCRResult> ParseOCRResults(IntPtr det_results, IntPtr rec_results, int count)
         {
             List<ComDocumentAIKit.ComDocumentAIResult.OCRResult> list = new List<ComDocumentAIKit.ComDocumentAIResult.OCRResult>();
-            if (m != IntPtr.Zero)
+            if (det_results != IntPtr.Zero)
             {
-                OCRBoxInfo[] array = new OCRBoxInfo[o];
-                for (int i = 0; i < array.Length; i++)
-                {
-                    array[i] = default(OCRBoxInfo);
-                }
-                for (int j = 0; j < o; j++)
+                OCRBoxInfo[] array = new OCRBoxInfo[count];
+                for (int j = 0; j < count; j++)
                 {
                     ComDocumentAIKit.ComDocumentAIResult.OCRResult item = new ComDocumentAIKit.ComDocumentAIResult.OCRResult();
-                    array[j] = (OCRBoxInfo)Marshal.PtrToStructure((IntPtr)(m.ToInt64() + j * Marshal.SizeOf(typeof(OCRBoxInfo))), typeof(OCRBoxInfo));
+                    array[j] = (OCRBoxInfo)Marshal.PtrToStructure((IntPtr)(det_results.ToInt64() + j * Marshal.SizeOf(typeof(OCRBoxInfo))), typeof(OCRBoxInfo));
                     item.boxes = array[j].boxes;
                     list.Add(item);
                 }
 
             }
-            if (n != IntPtr.Zero)
+            if (rec_results != IntPtr.Zero)
             {
-                OCRRecInfo[] array2 = new OCRRecInfo[o];
-                for (int k = 0; k < array2.Length; k++)
+                OCRRecInfo[] array2 = new OCRRecInfo[count];
+                for (int l = 0; l < count; l++)
                 {
-                    array2[k] = default(OCRRecInfo);
-                }
-                for (int l = 0; l < o; l++)
-                {
-                    array2[l] = (OCRRecInfo)Marshal.PtrToStructure((IntPtr)(n.ToInt64() + l * Marshal.SizeOf(typeof(OCRRecInfo))), typeof(OCRRecInfo));
+                    array2[l] = (OCRRecInfo)Marshal.PtrToStructure((IntPtr)(rec_results.ToInt64() + l * Marshal.SizeOf(typeof(OCRRecInfo))), typeof(OCRRecInfo));
                     if (list.Count > l)
                     {
                         list[l].text = ComDocumentAI.PtrToString(array2[l].text);
@@ -62,19 +54,15 @@ namespace DocumentAINative
             return list;
         }
 
-        internal static List<ComDocumentAIKit.ComDocumentAIResult.DetectionResult> ParseDetectionResults(IntPtr m, int n)
+        internal static List<ComDocumentAIKit.ComDocumentAIResult.DetectionResult> ParseDetectionResults(IntPtr results, int count)
         {
             List<ComDocumentAIKit.ComDocumentAIResult.DetectionResult> list = new List<ComDocumentAIKit.ComDocumentAIResult.DetectionResult>();
-            if (m != IntPtr.Zero)
+            if (results != IntPtr.Zero)
             {
-                DetectionInfo[] array = new DetectionInfo[n];
-                for (int i = 0; i < array.Length; i++)
+                DetectionInfo[] array = new DetectionInfo[count];
+                for (int j = 0; j < count; j++)
                 {
-                    array[i] = default(DetectionInfo);
-                }
-                for (int j = 0; j < n; j++)
-                {
-                    array[j] = (DetectionInfo)Marshal.PtrToStructure((IntPtr)(m.ToInt64() + j * Marshal.SizeOf(typeof(DetectionInfo))), typeof(DetectionInfo));
+                    array[j] = (DetectionInfo)Marshal.PtrToStructure((IntPtr)(results.ToInt64() + j * Marshal.SizeOf(typeof(DetectionInfo))), typeof(DetectionInfo));
                     ComDocumentAIKit.ComDocumentAIResult.DetectionResult detectionResult = new ComDocumentAIKit.ComDocumentAIResult.DetectionResult();
                     detectionResult.labels = ComDocumentAI.PtrToString(array[j].label);
                     detectionResult.boxes = new float[4]
@@ -95,20 +83,16 @@ namespace DocumentAINative
             return list;
         }
 
-        internal static List<ComDocumentAIKit.ComDocumentAIResult.TableRecResult> ParseTableResults(IntPtr m, int n)
+        internal static List<ComDocumentAIKit.ComDocumentAIResult.TableRecResult> ParseTableResults(IntPtr results, int count)
         {
             List<ComDocumentAIKit.ComDocumentAIResult.TableRecResult> list = new List<ComDocumentAIKit.ComDocumentAIResult.TableRecResult>();
-            if (m != IntPtr.Zero)
+            if (results != IntPtr.Zero)
             {
-                TableInfo[] array = new TableInfo[n];
-                for (int i = 0; i < array.Length; i++)
-                {
-                    array[i] = default(TableInfo);
-                }
-                for (int j = 0; j < n; j++)
+                TableInfo[] array = new TableInfo[count];
+                for (int j = 0; j < count; j++)
                 {
                     ComDocumentAIKit.ComDocumentAIResult.TableRecResult tableRecResult = new ComDocumentAIKit.ComDocumentAIResult.TableRecResult();
-                    array[j] = (TableInfo)Marshal.PtrToStructure((IntPtr)(m.ToInt64() + j * Marshal.SizeOf(typeof(TableInfo))), typeof(TableInfo));
+                    array[j] = (TableInfo)Marshal.PtrToStructure((IntPtr)(results.ToInt64() + j * Marshal.SizeOf(typeof(TableInfo))), typeof(TableInfo));
                     tableRecResult.bound = new int[4]
                     {
                         array[j].bound.left,
@@ -128,20 +112,16 @@ namespace DocumentAINative
                     {
                         for (int k = 0; k < tableRecResult.row_count; k++)
                         {
-                            tableRecResult.height_of_rows.Add((int)Marshal.PtrToStructure((IntPtr)(((IntPtr)array[j].height_of_rows).ToInt64() + k * Marshal.SizeOf(typeof(int))), typeof(int)));
+                            tableRecResult.height_of_rows.Add((int)Marshal.PtrToStructure((IntPtr)(array[j].height_of_rows.ToInt64() + k * Marshal.SizeOf(typeof(int))), typeof(int)));
                         }
                         for (int l = 0; l < tableRecResult.col_count; l++)
                         {
-                            tableRecResult.width_of_cols.Add((int)Marshal.PtrToStructure((IntPtr)(((IntPtr)array[j].width_of_cols).ToInt64() + l * Marshal.SizeOf(typeof(int))), typeof(int)));
+                            tableRecResult.width_of_cols.Add((int)Marshal.PtrToStructure((IntPtr)(array[j].width_of_cols.ToInt64() + l * Marshal.SizeOf(typeof(int))), typeof(int)));
                         }
                         LineInfo[] array2 = new LineInfo[array[j].horizon_line_count];
-                        for (int m2 = 0; m2 < array[j].horizon_line_count; m2++)
-                        {
-                            array2[m2] = default(LineInfo);
-                        }
                         for (int n2 = 0; n2 < array[j].horizon_line_count; n2++)
                         {
-                            array2[n2] = (LineInfo)Marshal.PtrToStructure((IntPtr)(((IntPtr)array[j].horizon_lines).ToInt64() + n2 * Marshal.SizeOf(typeof(LineInfo))), typeof(LineInfo));
+                            array2[n2] = (LineInfo)Marshal.PtrToStructure((IntPtr)(array[j].horizon_lines.ToInt64() + n2 * Marshal.SizeOf(typeof(LineInfo))), typeof(LineInfo));
                             tableRecResult.horizon_lines.Add(new int[4]
                             {
                                 array2[n2].x1,
@@ -151,13 +131,9 @@ namespace DocumentAINative
                             });
                         }
                         LineInfo[] array3 = new LineInfo[array[j].vertical_line_count];
-                        for (int num = 0; num < array[j].vertical_line_count; num++)
-                        {
-                            array3[num] = default(LineInfo);
-                        }
                         for (int num2 = 0; num2 < array[j].vertical_line_count; num2++)
                         {
-                            array3[num2] = (LineInfo)Marshal.PtrToStructure((IntPtr)(((IntPtr)array[j].vertical_lines).ToInt64() + num2 * Marshal.SizeOf(typeof(LineInfo))), typeof(LineInfo));
+                            array3[num2] = (LineInfo)Marshal.PtrToStructure((IntPtr)(array[j].vertical_lines.ToInt64() + num2 * Marshal.SizeOf(typeof(LineInfo))), typeof(LineInfo));
                             tableRecResult.vertical_lines.Add(new int[4]
                             {
                                 array3[num2].x1,
@@ -167,13 +143,9 @@ namespace DocumentAINative
                             });
                         }
                         CellInfo[] array4 = new CellInfo[array[j].cell_count];
-                        for (int num3 = 0; num3 < array[j].cell_count; num3++)
-                        {
-                            array4[num3] = default(CellInfo);
-                        }
                         for (int num4 = 0; num4 < array[j].cell_count; num4++)
                         {
-                            array4[num4] = (CellInfo)Marshal.PtrToStructure((IntPtr)(((IntPtr)array[j].cells).ToInt64() + num4 * Marshal.SizeOf(typeof(CellInfo))), typeof(CellInfo));
+                            array4[num4] = (CellInfo)Marshal.PtrToStructure((IntPtr)(array[j].cells.ToInt64() + num4 * Marshal.SizeOf(typeof(CellInfo))), typeof(CellInfo));
                             tableRecResult.cells.Add(new Tuple<int[], int[], string>(new int[4]
                             {
                                 array4[num4].start_row,
@@ -189,13 +161,9 @@ namespace DocumentAINative
                             }, array4[num4].text));
                             CellTextInfo[] array5 = new CellTextInfo[array4[num4].text_count];
                             List<Tuple<string, int[], float>> item = new List<Tuple<string, int[], float>>();
-                            for (int num5 = 0; num5 < array4[num4].text_count; num5++)
-                            {
-                                array5[num5] = default(CellTextInfo);
-                            }
                             for (int num6 = 0; num6 < array4[num4].text_count; num6++)
                             {
-                                array5[num6] = (CellTextInfo)Marshal.PtrToStructure((IntPtr)(((IntPtr)array4[num4].texts).ToInt64() + num6 * Marshal.SizeOf(typeof(CellTextInfo))), typeof(CellTextInfo));
+                                array5[num6] = (CellTextInfo)Marshal.PtrToStructure((IntPtr)(array4[num4].texts.ToInt64() + num6 * Marshal.SizeOf(typeof(CellTextInfo))), typeof(CellTextInfo));
                                 item.Add(new Tuple<string, int[], float>(array5[num6].text, new int[4]
                                 {
                                     array5[num6].box.left,
