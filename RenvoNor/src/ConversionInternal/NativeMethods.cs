@@ -36,10 +36,10 @@ namespace ConversionInternal
         /** pdf to word **/
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToWord_InitWork")]
         public static extern IntPtr PdfToWordInitWork(
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string word_license,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string input_path,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_folder,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_name,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string password,
             [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
@@ -47,8 +47,8 @@ namespace ConversionInternal
         public static extern void PdfToWordStartWork(
             [In] IntPtr work,
             [In] [Out] int[] p_pages, int pages_count,
-            [In] IntPtr word_file_path,
-            [In] [Out] ref String error_info);
+            [In] IntPtr progress,
+            [In] [Out] ref String output_path);
 
         [DllImport(DLLName, EntryPoint = "C_PdfToWord_Cancel")]
         public static extern void PdfToWordCancel(IntPtr work);
@@ -56,10 +56,10 @@ namespace ConversionInternal
         /** pdf to ppt **/
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToPPT_InitWork")]
         public static extern IntPtr PdfToPPTInitWork(
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string ppt_license,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string input_path,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_folder,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_name,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string password,
             [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
@@ -67,8 +67,8 @@ namespace ConversionInternal
         public static extern void PdfToPPTStartWork(
             [In] IntPtr work,
             [In] [Out] int[] p_pages, int pages_count,
-            [In] IntPtr ppt_file_path,
-            [In] [Out] ref String error_info);
+            [In] IntPtr progress,
+            [In] [Out] ref String output_path);
 
         [DllImport(DLLName, EntryPoint = "C_PdfToPPT_Cancel")]
         public static extern void PdfToPPTCancel(IntPtr work);
@@ -76,10 +76,10 @@ namespace ConversionInternal
         /** pdf to excel **/
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToExcel_InitWork")]
         public static extern IntPtr PdfToExcelInitWork(
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string excel_license,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string input_path,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_folder,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_name,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string password,
             [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
@@ -87,8 +87,8 @@ namespace ConversionInternal
         public static extern void PdfToExcelStartWork(
             [In] IntPtr work,
             [In] [Out] int[] p_pages, int pages_count,
-            [In] IntPtr excel_file_path,
-            [In] [Out] ref String error_info);
+            [In] IntPtr progress,
+            [In] [Out] ref String output_path);
 
         [DllImport(DLLName, EntryPoint = "C_PdfToExcel_Cancel")]
         public static extern void PdfToExcelCancel(IntPtr work);
@@ -96,10 +96,10 @@ namespace ConversionInternal
         /** pdf to table **/
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToTable_InitWork")]
         public static extern IntPtr PdfToTableInitWork(
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string excel_license,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string input_path,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_folder,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_name,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string password,
             [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
@@ -107,8 +107,8 @@ namespace ConversionInternal
         public static extern void PdfToTableStartWork(
             [In] IntPtr work,
             [In] [Out] int[] p_pages, int pages_count,
-            [In] IntPtr excel_file_path,
-            [In] [Out] ref String error_info);
+            [In] IntPtr progress,
+            [In] [Out] ref String output_path);
 
         [DllImport(DLLName, EntryPoint = "C_PdfToTable_Cancel")]
         public static extern void PdfToTableCancel(IntPtr work);
@@ -116,10 +116,10 @@ namespace ConversionInternal
         /** pdf to csv **/
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToCSV_InitWork")]
         public static extern IntPtr PdfToCSVInitWork(
-           [In] [MarshalAs(UnmanagedType.LPWStr)] string csv_license,
-           [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
-           [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
-           [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
+           [In] [MarshalAs(UnmanagedType.LPWStr)] string input_path,
+           [In] [MarshalAs(UnmanagedType.LPWStr)] string output_folder,
+           [In] [MarshalAs(UnmanagedType.LPWStr)] string output_name,
+           [In] [MarshalAs(UnmanagedType.LPWStr)] string password,
            [In] ConvertOptions param,
            [In] [Out] ref Converter.ConvertError err);
 
@@ -127,8 +127,8 @@ namespace ConversionInternal
         public static extern void PdfToCSVStartWork(
             [In] IntPtr work,
             [In] [Out] int[] p_pages, int pages_count,
-            [In] IntPtr csv_file_path,
-            [In] [Out] ref String error_info);
+            [In] IntPtr progress,
+            [In] [Out] ref String output_path);
 
         [DllImport(DLLName, EntryPoint = "C_PdfToCSV_Cancel")]
         public static extern void PdfToCSVCancel(IntPtr work);
@@ -136,10 +136,10 @@ namespace ConversionInternal
         /** pdf to rtf **/
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToRTF_InitWork")]
         public static extern IntPtr PdfToRTFInitWork(
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string rtf_license,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string input_path,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_folder,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_name,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string password,
             [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
@@ -147,8 +147,8 @@ namespace ConversionInternal
         public static extern void PdfToRTFStartWork(
             [In] IntPtr work,
             [In] [Out] int[] p_pages, int pages_count,
-            [In] IntPtr rtf_file_path,
-            [In] [Out] ref String error_info);
+            [In] IntPtr progress,
+            [In] [Out] ref String output_path);
 
         [DllImport(DLLName, EntryPoint = "C_PdfToRTF_Cancel")]
         public static extern void PdfToRTFCancel(IntPtr work);
@@ -156,10 +156,10 @@ namespace ConversionInternal
         /** pdf to html **/
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToHTML_InitWork")]
         public static extern IntPtr PdfToHTMLInitWork(
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string html_license,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string input_path,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_folder,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_name,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string password,
             [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
@@ -167,8 +167,8 @@ namespace ConversionInternal
         public static extern void PdfToHTMLStartWork(
             [In] IntPtr work,
             [In] [Out] int[] p_pages, int pages_count,
-            [In] IntPtr html_file_path,
-            [In] [Out] ref String error_info);
+            [In] IntPtr progress,
+            [In] [Out] ref String output_path);
 
         [DllImport(DLLName, EntryPoint = "C_PdfToHTML_Cancel")]
         public static extern void PdfToHTMLCancel(IntPtr work);
@@ -176,10 +176,10 @@ namespace ConversionInternal
         /** pdf to txt **/
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToTxt_InitWork")]
         public static extern IntPtr PdfToTxtInitWork(
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string txt_license,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string input_path,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_folder,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_name,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string password,
             [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
@@ -187,8 +187,8 @@ namespace ConversionInternal
         public static extern void PdfToTxtStartWork(
             [In] IntPtr work,
             [In] [Out] int[] p_pages, int pages_count,
-            [In] IntPtr txt_file_path,
-            [In] [Out] ref String error_info);
+            [In] IntPtr progress,
+            [In] [Out] ref String output_path);
 
         [DllImport(DLLName, EntryPoint = "C_PdfToTxt_Cancel")]
         public static extern void PdfToTxtCancel(IntPtr work);
@@ -196,10 +196,10 @@ namespace ConversionInternal
         /** pdf to img **/
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToImg_InitWork")]
         public static extern IntPtr PdfToImgInitWork(
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string img_license,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string input_path,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_folder,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_name,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string password,
             [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
@@ -207,8 +207,8 @@ namespace ConversionInternal
         public static extern void PdfToImgStartWork(
             [In] IntPtr work,
             [In] [Out] int[] p_pages, int pages_count,
-            [In] IntPtr img_file_path,
-            [In] [Out] ref String error_info);
+            [In] IntPtr progress,
+            [In] [Out] ref String output_path);
 
         [DllImport(DLLName, EntryPoint = "C_PdfToImg_Cancel")]
         public static extern void PdfToImgCancel(IntPtr work);
@@ -216,10 +216,10 @@ namespace ConversionInternal
         /** pdf to json **/
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToTableJson_InitWork")]
         public static extern IntPtr PdfToTableJsonInitWork(
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string img_license,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string input_path,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_folder,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_name,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string password,
             [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
@@ -227,8 +227,8 @@ namespace ConversionInternal
         public static extern void PdfToTableJsonStartWork(
             [In] IntPtr work,
             [In] [Out] int[] p_pages, int pages_count,
-            [In] IntPtr img_file_path,
-            [In] [Out] ref String error_info);
+            [In] IntPtr progress,
+            [In] [Out] ref String output_path);
 
         [DllImport(DLLName, EntryPoint = "C_PdfToTableJson_Cancel")]
         public static extern void PdfToTableJsonCancel(IntPtr work);
@@ -236,10 +236,10 @@ namespace ConversionInternal
         /** pdf to json **/
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToJsonText_InitWork")]
         public static extern IntPtr PdfToJsonTextInitWork(
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string txt_license,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string input_path,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_folder,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_name,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string password,
             [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
@@ -247,8 +247,8 @@ namespace ConversionInternal
         public static extern bool PdfToJsonTextStartWork(
             [In] IntPtr work,
             [In] [Out] int[] p_pages, int pages_count,
-            [In] IntPtr img_file_path,
-            [In] [Out] ref String error_info);
+            [In] IntPtr progress,
+            [In] [Out] ref String output_path);
 
         [DllImport(DLLName, EntryPoint = "C_PdfToJsonText_Cancel")]
         public static extern void PdfToJsonTextCancel(IntPtr work);
@@ -256,10 +256,10 @@ namespace ConversionInternal
         /** pdf to pdfeditable **/
         [DllImport(DLLName, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall, EntryPoint = "C_PdfToEditable_InitWork")]
         public static extern IntPtr PdfToEditableInitWork(
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string img_license,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_path,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string file_password,
-            [In] [MarshalAs(UnmanagedType.LPWStr)] string pconfig,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string input_path,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_folder,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string output_name,
+            [In] [MarshalAs(UnmanagedType.LPWStr)] string password,
             [In] ConvertOptions param,
             [In] [Out] ref Converter.ConvertError err);
 
@@ -267,8 +267,8 @@ namespace ConversionInternal
         public static extern bool PdfToEditableStartWork(
             [In] IntPtr work,
             [In] [Out] int[] p_pages, int pages_count,
-            [In] IntPtr img_file_path,
-            [In] [Out] ref String error_info);
+            [In] IntPtr progress,
+            [In] [Out] ref String output_path);
 
         [DllImport(DLLName, EntryPoint = "C_PdfToEditable_Cancel")]
         public static extern void PdfToEditableCancel(IntPtr work);
